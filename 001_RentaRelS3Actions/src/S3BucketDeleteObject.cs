@@ -1,0 +1,69 @@
+using System;
+using Amazon;
+using Amazon.Runtime;
+using Amazon.S3;
+using Amazon.S3.Model;
+using RentaRel.CustomActionApi;
+using RentaRel.CustomActionApi.Interop;
+
+namespace RentaRel.S3.Actions
+{
+    public class S3BucketDeleteObject : S3BaseAction
+    {
+        #region Properties
+
+        public string RegionEndPoint
+        {
+            get { return ExpandProperty(PropertyRegionEndPoint); }
+        }
+
+        public string BucketName
+        {
+            get { return ExpandProperty(PropertyBucketName); }
+        }
+
+        public IStringsObject KeysToDelete
+        {
+            // Read from the running context, whereas OnValidate reads the validation context's
+            // properties.
+            get { return Context.Properties.get_PropertyAsStrings(PropertyKeysToDelete); }
+        }
+
+        #endregion
+
+        public override string ActionName
+        {
+            get { return "S3 Bucket Download File"; }
+        }
+ 
+
+        public override void OnValidate(ICustomActionValidateContext validationContext)
+        {
+            var bucketName = GetString(PropertyBucketName);
+            if (String.IsNullOrEmpty(bucketName))
+            {
+                SendValidationError("Bucket name", "You must specify a bucket name.");
+            }
+
+            IStringsObject keysToDeleteObject = validationContext.Properties.get_PropertyAsStrings(PropertyKeysToDelete);
+            // An empty key list and a list over 1000 keys each raise their own validation error.
+            if (keysToDeleteObject.Count <= 0)
+            {
+                SendValidationError("Keys to delete", "You must specify keys to delete from the bucket.");
+            }
+
+            // A single multi-object delete request carries at most 1000 keys, so larger lists are
+            // rejected before a run.
+            if (keysToDeleteObject.Count > 1000)
+            {
+                SendValidationError("Keys to delete", "You must specify no more than 1000 keys to delete from the bucket.");
+            }
+
+            var region = GetString(PropertyRegionEndPoint);
+            if (String.IsNullOrEmpty(region))
+            {
+                SendValidationError("Region end point", "You must specify a S3 end point to connect to.");
+            }
+        }
+    }
+}

@@ -1,0 +1,145 @@
+using System.Messaging;
+using System.IO;
+
+using RentaRel.CustomActionApi;
+using RentaRel.CustomActionApi.Interop;
+
+namespace RentaRel.FBMSMQActions
+{
+	public class FBMSMQReceiveMessage : ICustomAction
+	{
+		public void AbortAction( ICustomActionExecuteContext Context )
+		{
+            throw new System.Exception( "The method or operation is not implemented." );
+        }
+		
+		/// <summary>
+		/// Same as peek, except the message is removed from the queue.
+		/// </summary>
+		public bool OnExecute( ICustomActionExecuteContext Context )
+        {
+            int Timeout = Context.Properties.PropertyAsInteger( "TimeOut" );
+
+            string LabelVariable = FBMSMQCommon.ExpandProperty( Context, "LabelVariable" );
+            string BodyVariable = FBMSMQCommon.ExpandProperty( Context, "BodyVariable" );
+            string MessageBodyBinaryFilename = FBMSMQCommon.ExpandProperty( Context, "MessageBodyBinaryFilename" );
+            int BodyType = Context.Properties.PropertyAsInteger( "MessageBodyType" );
+
+            MessageQueue queue;
+            IMessageFormatter formatter = FBMSMQCommon.CreateFormatter( BodyType );
+
+            try
+            {
+                queue = FBMSMQCommon.CreateQueueObject( Context );
+            }
+            catch( QueueNotFoundException e )
+            {
+                Context.SendLogMessage( "The queue could not be found", StatusType.statusError );
+
+                return false;
+            }
+
+            try
+            {
+                queue.MessageReadPropertyFilter.Priority = true; // need to specifically tell it to peek at the priority
+                // TimeOut is in minutes.
+                System.IAsyncResult ReceiveMsg = queue.BeginReceive( new System.TimeSpan( 0, Timeout, 0 ) );
+
+                while( !ReceiveMsg.IsCompleted )
+                {
+                    // Polls once a second so that a stop request can end the wait.
+                    System.Threading.Thread.Sleep( 1000 );
+
+                    if( Context.IsStopSignalled )
+                        return false; // returning because it may not of been able to pop it off the queue
+                }
+
+                Message msg = queue.EndReceive( ReceiveMsg );
+
+                msg.Formatter = formatter;
+
+                object Body = ( (MessageBodyType)BodyType == MessageBodyType.BinaryFile ) ? (object)ReadBinaryBody( msg ) : msg.Body;
+
+                Context.SendLogMessage( "Message:", StatusType.statusInformation );
+                Context.SendLogMessage( "Message Label: " + msg.Label, StatusType.statusInformation );
+                Context.SendLogMessage( "Message Body: " + Body, StatusType.statusInformation );
+                Context.SendLogMessage( "Message Priority: " + msg.Priority.ToString(), StatusType.statusInformation );
+
+                if( !FBMSMQCommon.StringIsNullOrEmpty( LabelVariable ) )
+                    Context.SetVariable( LabelVariable, msg.Label );
+
+                switch( (MessageBodyType)BodyType )
+                {
+                    case MessageBodyType.PlainText:
+                        if( !FBMSMQCommon.StringIsNullOrEmpty( BodyVariable ) )
+                            Context.SetVariable( BodyVariable, msg.Body );
+                        break;
+
+                    case MessageBodyType.BinaryFile:
+                        if( !FBMSMQCommon.StringIsNullOrEmpty( MessageBodyBinaryFilename ) )
+                        {
+                            if( File.Exists( MessageBodyBinaryFilename ) )
+                                throw new IOException( "File to write body to already exists" );
+
+                            File.WriteAllBytes( MessageBodyBinaryFilename, (byte[])Body );
+                        }
+                        break;
+                }
+            }
+            catch( MessageQueueException e )
+            {
+                Context.SendLogMessage( "No messages in the queue", StatusType.statusError );
+
+                return false;
+            }
+            catch( System.Exception e )
+            {
+                Context.SendLogMessage( "An error occured receiving messages: " + e.Message, StatusType.statusError );
+
+                return false;
+            }
+            finally
+            {
+                queue.Close();
+            }
+
+            return true;
+        }
+		
+        /// <summary>
+        /// Same layout check as in peek: marker 0, 16 header bytes, record 15, id, length, type 2,
+        /// then the data.
+        /// </summary>
+        private static byte[] ReadBinaryBody( Message msg )
+        {
+            Stream stream = msg.BodyStream;
+            stream.Position = 0;
+            BinaryReader reader = new BinaryReader( stream );
+
+            // serialization header followed by a single primitive byte array
+            if( reader.ReadByte() != 0 )
+                throw new InvalidDataException( "The message body is not a binary file" );
+            reader.ReadBytes( 16 );
+
+            if( reader.ReadByte() != 15 )
+                throw new InvalidDataException( "The message body is not a binary file" );
+            reader.ReadInt32();
+            int Length = reader.ReadInt32();
+
+            if( reader.ReadByte() != 2 || Length < 0 || Length > stream.Length - stream.Position )
+                throw new InvalidDataException( "The message body is not a binary file" );
+
+            return reader.ReadBytes( Length );
+        }
+
+		public bool OnValidate( ICustomActionValidateContext Context )
+		{
+			return FBMSMQCommon.ValidateCommonOptions( Context );
+		}
+		
+		public bool SupportsAbort()
+		{
+			return false;
+		}
+	}
+}
