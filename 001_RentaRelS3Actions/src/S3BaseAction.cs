@@ -14,6 +14,29 @@ namespace RentaRel.S3.Actions
     /// </summary>
     public abstract class S3BaseAction : StandardAction
     {
+        #region Property names
+
+        protected const string PropertyAccessKey = "AccessKey";
+        protected const string PropertySecretKey = "SecretKey";
+        protected const string PropertyRegionEndPoint = "RegionEndPoint";
+        protected const string PropertyBucketName = "BucketName";
+        protected const string PropertyCannedAcl = "CannedAcl";
+        protected const string PropertyKeysToDelete = "KeysToDelete";
+        protected const string PropertyFilePath = "FilePath";
+        protected const string PropertyFolderPath = "FolderPath";
+        protected const string PropertyS3Key = "S3Key";
+        protected const string PropertyPrefix = "Prefix";
+        protected const string PropertyPrefixKey = "PrefixKey";
+        protected const string PropertyKeyPrefix = "KeyPrefix";
+        protected const string PropertyConcurrentDownload = "ConcurrentDownload";
+        protected const string PropertyOutputVariable = "OutputVariable";
+        protected const string PropertyTimeout = "Timeout";
+        protected const string PropertySearchOptions = "SearchOptions";
+        protected const string PropertySearchPattern = "SearchPattern";
+        protected const string PropertyStorageClass = "StorageClass";
+
+        #endregion
+
         /// <summary>
         /// Gets the aws secret key.
         /// </summary>

@@ -37,6 +37,66 @@ namespace RentaRel.S3.Actions
         }
  
 
+        public override bool OnExecute()
+        {
+            AWSCredentials credentials = new BasicAWSCredentials(AccessKey, SecretKey);
+            RegionEndpoint regionEndpoint;
+            try
+            {
+                regionEndpoint = RegionEndpoint.GetBySystemName(RegionEndPoint);
+            }
+            catch (Exception exception)
+            {
+                SendMessage(String.Format("Retrieving region end point failed with [{0}].", exception.Message),
+                            MessageType.Error);
+                return false;
+            }
+
+            IAmazonS3 client = new AmazonS3Client(credentials, regionEndpoint);
+            var deleteRequest = new DeleteObjectsRequest
+                                 {
+                                     BucketName = ExpandProperty(PropertyBucketName)
+                                 };
+
+            IStringsObject keysToDelete = KeysToDelete;
+            for (int index = 0; index < keysToDelete.Count; index++)
+            {
+                deleteRequest.AddKey(ExpandExpression(keysToDelete[index]));
+            }
+
+            SendMessage(String.Format("Started deletion of [{0}] keys from bucket [{1}] in region [{2}].", deleteRequest.Objects.Count,
+                                      deleteRequest.BucketName, regionEndpoint.DisplayName), MessageType.Detail);
+            try
+            {
+                DeleteObjectsResponse response = client.DeleteObjects(deleteRequest);
+                foreach (DeletedObject deletedObject in response.DeletedObjects)
+                {
+                    SendMessage(String.Format("Deleted [{0}].", deletedObject.Key), MessageType.Detail);
+                }
+            }
+            catch (DeleteObjectsException exception)
+            {
+                foreach (DeleteError error in exception.Response.DeleteErrors)
+                {
+                    SendMessage(String.Format("Deletion of [{0}] failed with [{1}].", error.Key, error.Message), MessageType.Error);
+                }
+                return false;
+            }
+            catch (AmazonS3Exception exception)
+            {
+                SendMessage(String.Format("Deletion of keys from [{0}] in region [{1}] failed.", deleteRequest.BucketName, regionEndpoint.DisplayName),
+                          MessageType.Error);
+                SendMessage(String.Format("Deletion failed with [{0}].", exception.Message), MessageType.Error);
+                return false;
+            }
+
+            Context.SendProgressMessage("Deletion complete", 100);
+            SendMessage(String.Format("Deletion of keys from [{0}] in region [{1}] succeeded!", deleteRequest.BucketName, regionEndpoint.DisplayName),
+                         MessageType.Success);
+
+            return true;
+        }
+
         public override void OnValidate(ICustomActionValidateContext validationContext)
         {
             var bucketName = GetString(PropertyBucketName);

@@ -4,6 +4,7 @@ using Amazon;
 using Amazon.Runtime;
 using Amazon.S3;
 using Amazon.S3.Model;
+using Amazon.S3.Transfer;
 using RentaRel.CustomActionApi;
 using RentaRel.CustomActionApi.Interop;
 
@@ -35,6 +36,100 @@ namespace RentaRel.S3.Actions
         public override string ActionName
         {
             get { return "S3 Bucket Download File"; }
+        }
+
+        public override bool OnExecute()
+        {
+            AWSCredentials credentials = new BasicAWSCredentials(AccessKey, SecretKey);
+            RegionEndpoint regionEndpoint;
+            try
+            {
+                regionEndpoint = RegionEndpoint.GetBySystemName(RegionEndPoint);
+            }
+            catch (Exception exception)
+            {
+                SendMessage(String.Format("Retrieving region end point failed with [{0}].", exception.Message),
+                            MessageType.Error);
+                return false;
+            }
+
+            IAmazonS3 client = new AmazonS3Client(credentials, regionEndpoint);
+            var filePath = FilePath;
+            var s3Key = S3Key;
+
+            // A folder as the target keeps the key's own file name inside that folder.
+            if (Directory.Exists(filePath))
+            {
+                filePath = PathAddBackslash(filePath) + Path.GetFileName(s3Key);
+            }
+
+            var downloadRequest = new TransferUtilityDownloadRequest
+            {
+                BucketName = ExpandProperty(PropertyBucketName),
+                FilePath = filePath,
+                Key = s3Key
+            };
+
+            downloadRequest.WriteObjectProgressEvent += RequestOnWriteObjectProgressEvent;
+
+            SendMessage(
+                String.Format("Started download of [{0}] from bucket [{1}] to [{2}].", downloadRequest.Key,
+                              downloadRequest.BucketName, downloadRequest.FilePath), MessageType.Detail);
+            using (var fileTransferUtility = new TransferUtility(client))
+            {
+                SendMessage(String.Format("Downloading [{0}] from bucket [{1}] in region [{2}]...",
+                                          downloadRequest.Key, downloadRequest.BucketName,
+                                          regionEndpoint.DisplayName), MessageType.Detail);
+                IAsyncResult asyncResult;
+                try
+                {
+                    asyncResult = fileTransferUtility.BeginDownload(downloadRequest, null, null);
+                }
+                catch (AmazonS3Exception exception)
+                {
+                    SendMessage(
+                        String.Format("Download of [{0}] from bucket [{1}] in region [{2}] failed.",
+                                      downloadRequest.Key, downloadRequest.BucketName,
+                                      regionEndpoint.DisplayName), MessageType.Error);
+                    SendMessage(String.Format("Download start failed with [{0}].", exception.Message), MessageType.Error);
+                    return false;
+                }
+
+                while (!asyncResult.IsCompleted)
+                {
+                    if (ActionStoppedByUser)
+                    {
+                        SendMessage("Aborting download...", MessageType.Detail);
+                        SendMessage(
+                            String.Format("Download of [{0}] from bucket [{1}] in region [{2}] was aborted.",
+                                          downloadRequest.Key, downloadRequest.BucketName,
+                                          regionEndpoint.DisplayName), MessageType.Error);
+                        SendMessage("Download was aborted by user.", MessageType.Error);
+                        return false;
+                    }
+                    asyncResult.AsyncWaitHandle.WaitOne(50);
+                }
+
+                try
+                {
+                    fileTransferUtility.EndDownload(asyncResult);
+                }
+                catch (AmazonS3Exception exception)
+                {
+                    SendMessage(
+                        String.Format("Download of [{0}] from bucket [{1}] in region [{2}] failed.",
+                                      downloadRequest.Key, downloadRequest.BucketName,
+                                      regionEndpoint.DisplayName), MessageType.Error);
+                    SendMessage(String.Format("Download end failed with [{0}].", exception.Message), MessageType.Error);
+                    return false;
+                }
+            }
+
+            Context.SendProgressMessage("Download complete", 100);
+            SendMessage(String.Format("Download of [{0}] from bucket [{1}] to [{2}] succeeded!", downloadRequest.Key,
+                                      downloadRequest.BucketName, downloadRequest.FilePath),
+                        MessageType.Success);
+            return true;
         }
 
         private void RequestOnWriteObjectProgressEvent(object sender, WriteObjectProgressArgs writeObjectProgressArgs)

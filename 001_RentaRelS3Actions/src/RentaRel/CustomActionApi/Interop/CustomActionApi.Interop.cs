@@ -6,8 +6,7 @@ namespace RentaRel.CustomActionApi.Interop
     /// </summary>
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("7FD264E4-34B3-4B67-B7F5-490124E8B9C3")]
-    [System.Runtime.InteropServices.TypeIdentifier()]
-    public interface ICustomActionValidateContext
+    public partial interface ICustomActionValidateContext
     {
         /// <summary>
         /// Exposes the property store for the settings being checked, so validation reads values
@@ -31,8 +30,7 @@ namespace RentaRel.CustomActionApi.Interop
     /// </summary>
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("A8C6129E-923C-4B8D-B9D2-4901C2C86FD4")]
-    [System.Runtime.InteropServices.TypeIdentifier()]
-    public interface IProperty
+    public partial interface IProperty
     {
         /// <summary>
         /// DispId 205 is shared with get_PropertyAsInteger on IPropertyStore; ids are scoped per
@@ -57,8 +55,7 @@ namespace RentaRel.CustomActionApi.Interop
     /// </summary>
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("AEF39A7D-3246-4B4B-8C79-7382B24E2067")]
-    [System.Runtime.InteropServices.TypeIdentifier()]
-    public interface IPropertyStore
+    public partial interface IPropertyStore
     {
         /// <summary>
         /// IndexerName keeps the member name the host's type library expects instead of the default
@@ -132,8 +129,7 @@ namespace RentaRel.CustomActionApi.Interop
     /// </summary>
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("744A67B8-42FD-4D8D-B251-078EA288810A")]
-    [System.Runtime.InteropServices.TypeIdentifier()]
-    public interface IStringsObject
+    public partial interface IStringsObject
     {
         /// <summary>
         /// Validation checks this against 0 and 1000 to bound the keys accepted for deletion.

@@ -1,0 +1,64 @@
+// Start program of the host stand-in: reads a run script and runs its actions as the host would.
+//
+// Script: "action ASSEMBLY CLASS" starts a step; each line after it sets a property of that step,
+// "Name = value" (string), "Name:int = 5", "Name:bool = true" or "Name:list = a; b; c".
+// Blank lines and lines starting with # are skipped. Every step runs, in order; the exit code is
+// 0 only when every step succeeded.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using RentaRel.CustomActionApi;
+
+namespace RentaRel.Start
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length != 1)
+            {
+                Console.Error.WriteLine("usage: RentaRel.Start.exe RUN_SCRIPT");
+                return 2;
+            }
+
+            var session = new HostSession(Console.Out);
+            var steps = new List<Tuple<string, string, PropertyStore>>();
+            foreach (var raw in File.ReadAllLines(args[0]))
+            {
+                var line = raw.Trim();
+                if (line.Length == 0 || line.StartsWith("#"))
+                    continue;
+                if (line.StartsWith("action "))
+                {
+                    var words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    steps.Add(Tuple.Create(words[1], words[2], new PropertyStore()));
+                    continue;
+                }
+
+                var at = line.IndexOf('=');
+                var name = line.Substring(0, at).Trim();
+                var value = line.Substring(at + 1).Trim();
+                var kind = "";
+                if (name.Contains(":"))
+                {
+                    kind = name.Substring(name.IndexOf(':') + 1);
+                    name = name.Substring(0, name.IndexOf(':'));
+                }
+                steps.Last().Item3.Set(name, kind == "int" ? int.Parse(value)
+                    : kind == "bool" ? bool.Parse(value)
+                    : kind == "list" ? value.Split(';').Select(s => s.Trim()).Where(s => s.Length > 0).ToList()
+                    : (object)value);
+            }
+
+            var failed = 0;
+            foreach (var step in steps)
+            {
+                if (!session.RunStep(HostSession.CreateAction(step.Item1, step.Item2), step.Item3))
+                    failed++;
+            }
+            Console.WriteLine("{0} of {1} steps succeeded", steps.Count - failed, steps.Count);
+            return failed == 0 ? 0 : 1;
+        }
+    }
+}
