@@ -1,0 +1,13 @@
+#!/usr/bin/env bash
+# Starts the servers that runs and tests use, on 127.0.0.1, unless they already answer:
+#   the S3 server (npm package s3rver, through stubs/s3-server.js) on port 4568.
+# Source it (". stubs/start-servers.sh") to get the settings that point the packages at them.
+ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)"
+mkdir -p "$ROOT/.servers"
+
+if ! (exec 3<>/dev/tcp/127.0.0.1/4568) 2>/dev/null; then
+  mkdir -p "$ROOT/.servers/s3"
+  nohup node "$ROOT/stubs/s3-server.js" 4568 "$ROOT/.servers/s3" > "$ROOT/.servers/s3.log" 2>&1 &
+  for i in $(seq 1 50); do (exec 3<>/dev/tcp/127.0.0.1/4568) 2>/dev/null && break; sleep 0.2; done
+fi
+export AWS_ENDPOINT_URL_S3=http://127.0.0.1:4568
