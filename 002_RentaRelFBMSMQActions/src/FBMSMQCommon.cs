@@ -37,8 +37,8 @@ namespace RentaRel.FBMSMQActions
         /// </summary>
         internal static MessageQueue CreateQueueObject( ICustomActionExecuteContext Context )
         {
-            bool IsPathSpecified = Context.Properties.PropertyAsBoolean( "IsPathSpecified" );
-            bool UseDirectFormat = Context.Properties.PropertyAsBoolean( "UseDirectFormat" );
+            bool IsPathSpecified = Context.Properties.get_PropertyAsBoolean( "IsPathSpecified" );
+            bool UseDirectFormat = Context.Properties.get_PropertyAsBoolean( "UseDirectFormat" );
             string Path;
 
             if( IsPathSpecified )
@@ -108,7 +108,7 @@ namespace RentaRel.FBMSMQActions
         {
             bool Valid = true;
 
-            if( Context.Properties.PropertyAsBoolean( "IsPathSpecified" ) )
+            if( Context.Properties.get_PropertyAsBoolean( "IsPathSpecified" ) )
             {
                 if( FBMSMQCommon.StringIsNullOrEmpty( Context.Properties.PropertyAsString( "QueuePath" ) ) )
                 {

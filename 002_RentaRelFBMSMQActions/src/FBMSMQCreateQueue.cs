@@ -20,8 +20,8 @@ namespace RentaRel.FBMSMQActions
 		{
 			string Machine = FBMSMQCommon.ExpandProperty( Context, "Computer" );
 			string Label = FBMSMQCommon.ExpandProperty( Context, "QueueName" );
-			bool IsPrivate = Context.Properties.PropertyAsBoolean( "Private" );
-			bool IsTransactional = Context.Properties.PropertyAsBoolean( "Transactional" );
+			bool IsPrivate = Context.Properties.get_PropertyAsBoolean( "Private" );
+			bool IsTransactional = Context.Properties.get_PropertyAsBoolean( "Transactional" );
 
 			string Path = FBMSMQCommon.CreateQueuePath( Machine, Label, IsPrivate );
 
@@ -57,7 +57,7 @@ namespace RentaRel.FBMSMQActions
 			}
 
             // The unique ID is written only for public queues.
-            if( !Context.Properties.PropertyAsBoolean( "Private" ) )
+            if( !Context.Properties.get_PropertyAsBoolean( "Private" ) )
             {
                 if( !FBMSMQCommon.StringIsNullOrEmpty( Context.Properties.PropertyAsString( "VariableUniqueID" ) ) )
                 {

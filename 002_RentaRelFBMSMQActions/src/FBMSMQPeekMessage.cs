@@ -19,12 +19,12 @@ namespace RentaRel.FBMSMQActions
         /// </summary>
         public bool OnExecute( ICustomActionExecuteContext Context )
         {
-            int Timeout = Context.Properties.PropertyAsInteger( "TimeOut" );
+            int Timeout = Context.Properties.get_PropertyAsInteger( "TimeOut" );
 
             string LabelVariable = FBMSMQCommon.ExpandProperty( Context, "LabelVariable" );
             string BodyVariable = FBMSMQCommon.ExpandProperty( Context, "BodyVariable" );
             string MessageBodyBinaryFilename = FBMSMQCommon.ExpandProperty( Context, "MessageBodyBinaryFilename" );
-            int BodyType = Context.Properties.PropertyAsInteger( "MessageBodyType" );
+            int BodyType = Context.Properties.get_PropertyAsInteger( "MessageBodyType" );
 
             MessageQueue queue;
             IMessageFormatter formatter = FBMSMQCommon.CreateFormatter( BodyType );

@@ -29,10 +29,10 @@ namespace RentaRel.FBMSMQActions
         {
             string MessageLabel = FBMSMQCommon.ExpandProperty( Context, "MessageLabel" );
             string MessageBody = FBMSMQCommon.ExpandProperty( Context, "MessageBody" );
-            int MessagePriority = Context.Properties.PropertyAsInteger( "MessagePriority" );
+            int MessagePriority = Context.Properties.get_PropertyAsInteger( "MessagePriority" );
             // The integer is cast without a range check, so unknown values reach the default
             // branches below.
-            MessageBodyType MessageBodyType = (MessageBodyType)Context.Properties.PropertyAsInteger( "MessageBodyType" );
+            MessageBodyType MessageBodyType = (MessageBodyType)Context.Properties.get_PropertyAsInteger( "MessageBodyType" );
 
             IMessageFormatter formatter;
             switch( MessageBodyType )
@@ -155,7 +155,7 @@ namespace RentaRel.FBMSMQActions
             if( FBMSMQCommon.StringIsNullOrEmpty( Context.Properties.PropertyAsString( "MessageLabel" ) ) )
                 Context.SendValidationErrorMessage( "Message Label", "The label of the message must be specified" );
 
-            if( Context.Properties.PropertyAsInteger( "MessageBodyType" ) == (int)MessageBodyType.BinaryFile &&
+            if( Context.Properties.get_PropertyAsInteger( "MessageBodyType" ) == (int)MessageBodyType.BinaryFile &&
                 FBMSMQCommon.StringIsNullOrEmpty( Context.Properties.PropertyAsString( "MessageBodyBinaryFilename" ) ) )
             {
                 Context.SendValidationErrorMessage( "Binary Filename", "The binary file to send must be specified" );

@@ -23,7 +23,7 @@ namespace RentaRel.FBMSMQActions
 
             string AssemblyPath = FBMSMQCommon.ExpandProperty( Context, "AssemblyPath" );
             string ClassName = FBMSMQCommon.ExpandProperty( Context, "Type" );
-            string[] ParameterList = Context.Properties.PropertyAsStrings( "Values" );
+            IStringsObject ParameterList = Context.Properties.get_PropertyAsStrings( "Values" );
 
             try
             {
@@ -51,6 +51,8 @@ namespace RentaRel.FBMSMQActions
                 FieldInfo[] fields = type.GetFields();
                 foreach( FieldInfo field in fields )
                     field.SetValue( obj, "" );
+
+                queue.Send( obj );
             }
 			catch
 			{

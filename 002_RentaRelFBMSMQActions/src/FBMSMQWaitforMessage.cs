@@ -47,11 +47,11 @@ namespace RentaRel.FBMSMQActions
         {
             MessageQueue queue;
 
-            int TimeoutPeriod = Context.Properties.PropertyAsInteger( "Timeout" );
-            bool RemoveMessage = Context.Properties.PropertyAsBoolean( "RemoveMessage" );
+            int TimeoutPeriod = Context.Properties.get_PropertyAsInteger( "Timeout" );
+            bool RemoveMessage = Context.Properties.get_PropertyAsBoolean( "RemoveMessage" );
             string MessageLabel = FBMSMQCommon.ExpandProperty( Context, "MessageLabel" );
             string MessageBodyVariable = FBMSMQCommon.ExpandProperty( Context, "MessageBodyVariable" );
-            int BodyType = Context.Properties.PropertyAsInteger( "MessageBodyType" );
+            int BodyType = Context.Properties.get_PropertyAsInteger( "MessageBodyType" );
 
             try
             {

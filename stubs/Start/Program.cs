@@ -2,7 +2,8 @@
 //
 // Script: "action ASSEMBLY CLASS" starts a step; each line after it sets a property of that step,
 // "Name = value" (string), "Name:int = 5", "Name:bool = true" or "Name:list = a; b; c".
-// Blank lines and lines starting with # are skipped. Every step runs, in order; the exit code is
+// Blank lines and lines starting with # are skipped. %NAME% expands to a variable that an earlier
+// step set or to an environment variable. Every step runs, in order; the exit code is
 // 0 only when every step succeeded.
 using System;
 using System.Collections.Generic;
@@ -23,6 +24,9 @@ namespace RentaRel.Start
             }
 
             var session = new HostSession(Console.Out);
+            // As in the host, environment variables can be expanded like variables.
+            foreach (System.Collections.DictionaryEntry variable in Environment.GetEnvironmentVariables())
+                session.Variables[(string)variable.Key] = variable.Value;
             var steps = new List<Tuple<string, string, PropertyStore>>();
             foreach (var raw in File.ReadAllLines(args[0]))
             {
