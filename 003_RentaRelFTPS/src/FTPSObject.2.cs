@@ -4,7 +4,6 @@ using RentaRel.CustomActionApi;
 using RentaRel.FTPS.Logging;
 using RentaRel.Collections.Tree;
 using RentaRel.FTPS.Utilities;
-using RentaRel.FTPS.Exceptions;
 using SBX509;
 using SBSSLConstants;
 using SBSimpleFTPS;

@@ -12,6 +12,7 @@ using RentaRel.Collections.Tree;
 using RentaRel.FTPS.Actions;
 using RentaRel.FTPS.Utilities;
 using RentaRel.FTPS.Logging;
+using RentaRel.FTPS.Extensions;
 using RentaRel.CustomActionApi;
 using System.IO.Abstractions;
 using SBCustomCertStorage;

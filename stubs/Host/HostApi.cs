@@ -101,4 +101,10 @@ namespace RentaRel.CustomActionApi.Interop
     {
         string PropertyAsString(string Name);
     }
+
+    public partial interface IStringsObject
+    {
+        /// <summary>For an item "name=value", the value.</summary>
+        string get_ValuesFromIndex(int Index);
+    }
 }

@@ -242,6 +242,12 @@ namespace RentaRel.CustomActionApi
 
             public int Count => _list.Count;
 
+            public string get_ValuesFromIndex(int Index)
+            {
+                var item = _list[Index];
+                return item.Substring(item.IndexOf('=') + 1);
+            }
+
             public string this[int Index]
             {
                 get { return _list[Index]; }

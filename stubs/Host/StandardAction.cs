@@ -99,6 +99,17 @@ namespace RentaRel.CustomActionApi
             Host.SendMessage(message, messageType);
         }
 
+        protected void SendMessage(string format, params object[] args)
+        {
+            SendMessage(string.Format(format, args), MessageType.Info);
+        }
+
+        /// <summary>The file set a property names: "FOLDER" or "FOLDER|MASK", every matching file below the folder.</summary>
+        protected Collections.FileSet GetFileSet(string fileSet)
+        {
+            return string.IsNullOrEmpty(fileSet) ? null : new Collections.FileSet(fileSet);
+        }
+
         protected void SendError(string message)
         {
             SendMessage(message, MessageType.Error);

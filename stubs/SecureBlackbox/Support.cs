@@ -73,7 +73,18 @@ namespace SBSSLClient
     public delegate void TSBCertificateNeededExEvent(object Sender);
 }
 
-namespace SBSSLTypes { }
+namespace SBSSLTypes
+{
+    /// <summary>Bits of the client's Versions.</summary>
+    public static class SSLVersions
+    {
+        public const short sbSSL2 = 1;
+        public const short sbSSL3 = 2;
+        public const short sbTLS1 = 4;
+        public const short sbTLS11 = 8;
+        public const short sbTLS12 = 16;
+    }
+}
 
 namespace SBSSLConstants
 {

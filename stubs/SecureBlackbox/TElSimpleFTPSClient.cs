@@ -36,6 +36,15 @@ namespace SBSimpleFTPS
 
     public enum TSBFtpFileOperation { fopDownloadFile, fopUploadFile, fopRemoveFile, fopMakeDir, fopRemoveDir }
 
+    public static class TSBSimpleFTPEntryType
+    {
+        public const int fetUnknown = 0;
+        public const int fetDirectory = 1;
+        public const int fetFile = 2;
+        public const int fetSymlink = 3;
+        public const int fetSpecial = 4;
+    }
+
     public static class TElSimpleFTPSFileType
     {
         public const int fileUnknown = 0;
@@ -278,12 +287,12 @@ namespace SBSimpleFTPS
         {
             var protocols = SslProtocols.None;
 #pragma warning disable 618
-            if ((Versions & 1) != 0) protocols |= SslProtocols.Ssl2;
-            if ((Versions & 2) != 0) protocols |= SslProtocols.Ssl3;
+            if ((Versions & SBSSLTypes.SSLVersions.sbSSL2) != 0) protocols |= SslProtocols.Ssl2;
+            if ((Versions & SBSSLTypes.SSLVersions.sbSSL3) != 0) protocols |= SslProtocols.Ssl3;
 #pragma warning restore 618
-            if ((Versions & 4) != 0) protocols |= SslProtocols.Tls;
-            if ((Versions & 8) != 0) protocols |= SslProtocols.Tls11;
-            if ((Versions & 16) != 0) protocols |= SslProtocols.Tls12;
+            if ((Versions & SBSSLTypes.SSLVersions.sbTLS1) != 0) protocols |= SslProtocols.Tls;
+            if ((Versions & SBSSLTypes.SSLVersions.sbTLS11) != 0) protocols |= SslProtocols.Tls11;
+            if ((Versions & SBSSLTypes.SSLVersions.sbTLS12) != 0) protocols |= SslProtocols.Tls12;
             return protocols;
         }
 
@@ -702,6 +711,7 @@ namespace SBSimpleFTPS
         public SBSocket.TElDNSSettings DNS { get; set; }
         public TSBOperationErrorHandling OperationErrorHandling { get; set; }
         public bool IsDisposed { get; private set; }
+        public object Tag { get; set; }
 
         public bool GetCipherSuites(short Index) { return false; }
         public void SetCipherSuites(short Index, bool Value) { }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using RentaRel.Collections.Tree;
 using RentaRel.FTPS.Logging;
+using RentaRel.FTPS.Extensions;
 using RentaRel.FTPS.Utilities;
 
 namespace RentaRel.FTPS.Actions

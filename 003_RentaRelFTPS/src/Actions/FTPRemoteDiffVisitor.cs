@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SBSimpleFTPS;
 using RentaRel.Collections.Tree;
+using RentaRel.FTPS.Extensions;
 using RentaRel.FTPS.Utilities;
 
 namespace RentaRel.FTPS.Actions
@@ -312,7 +313,7 @@ namespace RentaRel.FTPS.Actions
         /// </summary>
         protected override string GetTargetFileCRC(string target, string name, FTPItem fptItem)
         {
-            return _ftpsConnection.GetRemoteChecksum(target, 0);
+            return _ftpsConnection.GetRemoteChecksum(name, 0);
         }
 
         protected override long GetTargetSize(string target, string name, FTPItem ftpItem)

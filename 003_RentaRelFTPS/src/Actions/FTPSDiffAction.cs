@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using RentaRel.CustomActionApi;
-using RentaRel.CustomActionApi.Attributes;
 using RentaRel.Collections.Tree;
 using SBUtils;
 using SBPortKnock;
-using RentaRel.FTPS.Exceptions;
 using RentaRel.FTPS.Extensions;
 using RentaRel.FTPS.Logging;
 using RentaRel.FTPS.Utilities;
-using RentaRel.FTPS.Validation;
 
 namespace RentaRel.FTPS.Actions
 {
@@ -53,6 +50,8 @@ namespace RentaRel.FTPS.Actions
 
             // Saved before the try, so the tree root and the builder use the same local path.
             string originalLocalDir = LocalDirectory;
+            Logger.LoggingOptions = GetLoggingOptions();
+            connectionObject.Logger = Logger;
 
             #endregion
 
@@ -106,7 +105,7 @@ namespace RentaRel.FTPS.Actions
                             return !hasDifferences;
                         });
 
-                        if (hasDifferences)
+                        if (!hasDifferences)
                         {
                             SendMessage("FTPS no differences found.", MessageType.Info);
                         }

@@ -114,7 +114,7 @@ namespace RentaRel.FTPS.Actions
 			string folder = Path.GetDirectoryName(RemoteFile);
 
 			// SBSimpleFtp call to get the file information
-			TSBFTPFileInfo[] fileInfoResult = connectionObject.GetDirectoryListing_SBFTP(folder, file);
+			TSBFTPFileInfo[] fileInfoResult = connectionObject.GetDirectoryListing_SBFTP(folder, file).ToArray();
 
 			// add file results to list
 			foreach (TSBFTPFileInfo item in fileInfoResult)

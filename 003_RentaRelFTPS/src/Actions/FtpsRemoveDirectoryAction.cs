@@ -38,7 +38,7 @@ namespace RentaRel.FTPS.Actions
 
       // Read at run time rather than checked in validation, so an unset flag is never reported
       // before execution.
-      var recursive = Properties.PropertyAsBoolean["recursive"];
+      var recursive = Properties.get_PropertyAsBoolean("recursive");
 
       try
       {

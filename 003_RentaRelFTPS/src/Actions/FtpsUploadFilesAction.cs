@@ -9,6 +9,7 @@ using RentaRel.FTPS;
 using RentaRel.FTPS.Events;
 using SBSimpleFTPS;
 using RentaRel.Collections.Tree;
+using RentaRel.FTPS.Extensions;
 using RentaRel.FTPS.Utilities;
 
 namespace RentaRel.FTPS.Actions
@@ -195,7 +196,7 @@ namespace RentaRel.FTPS.Actions
 
 			public string RemoteFolder
 			{
-				get { return FullRelativePath.Replace(@"\" + Name, string.Empty).Replace('\\','/'); }
+				get { return FullRelativePath.Replace(Path.DirectorySeparatorChar + Name, string.Empty).Replace('\\','/'); }
 			}
 
 			public UploadItem(string filename, string name, string relativePath, long filesize) : this()
@@ -215,7 +216,7 @@ namespace RentaRel.FTPS.Actions
 			
 			if ( UploadFiles )
 			{
-				var fileList = Properties.PropertyAsStrings[PropertyFileList];
+				var fileList = Properties.get_PropertyAsStrings(PropertyFileList);
 				if ( fileList == null )
 					return uploadList;
 				

@@ -12,6 +12,8 @@ namespace RentaRel.FTPS.Logging
 
         IFTPSLoggingOptions LoggingOptions { get; set; }
 
+        string ActionName { get; }
+
         /// <summary>
         /// Logs the diff tree depth first, opening a message group for each folder and closing it
         /// on leave, so files appear nested under their folder.
