@@ -66,6 +66,7 @@ namespace RentaRel.CustomActionApi
         /// <summary>Runs one step: Loaded, Validate, then Execute (OnValidate, OnExecute for ICustomAction).</summary>
         public bool RunStep(object action, PropertyStore properties)
         {
+            properties.SetDefaults(action.GetType());
             var context = new HostContext(this, properties);
             Output.WriteLine("== " + action.GetType().Name);
             bool result;
@@ -177,6 +178,54 @@ namespace RentaRel.CustomActionApi
         {
             _values[name] = value;
             return this;
+        }
+
+        /// <summary>Sets a property from a line "Name = text", "Name:int = 5", "Name:bool = true" or "Name:list = a; b".</summary>
+        public void SetFromText(string line, bool keepExisting = false)
+        {
+            var at = line.IndexOf('=');
+            var name = line.Substring(0, at).Trim();
+            var value = line.Substring(at + 1).Trim();
+            var kind = "";
+            if (name.Contains(":"))
+            {
+                kind = name.Substring(name.IndexOf(':') + 1);
+                name = name.Substring(0, name.IndexOf(':'));
+            }
+            if (keepExisting && _values.ContainsKey(name))
+                return;
+            Set(name, kind == "int" ? int.Parse(value)
+                : kind == "bool" ? bool.Parse(value)
+                : kind == "list" ? value.Split(';').Select(s => s.Trim()).Where(s => s.Length > 0).ToList()
+                : (object)value);
+        }
+
+        /// <summary>
+        /// Fills in the properties a run leaves unset from the package's property definitions
+        /// (ASSEMBLY.properties beside the assembly), as the host does from an action's definition.
+        /// </summary>
+        public void SetDefaults(Type action)
+        {
+            var file = Path.ChangeExtension(action.Assembly.Location, ".properties");
+            if (!File.Exists(file))
+                return;
+            bool applies = false, previousWasSection = false;
+            foreach (var raw in File.ReadAllLines(file))
+            {
+                var line = raw.Trim();
+                if (line.Length == 0 || line.StartsWith("#"))
+                    continue;
+                if (line.StartsWith("["))
+                {
+                    var section = line.Trim('[', ']');
+                    applies = section == "*" || section == action.Name || applies && previousWasSection;
+                    previousWasSection = true;
+                    continue;
+                }
+                previousWasSection = false;
+                if (applies)
+                    SetFromText(line, true);
+            }
         }
 
         public IProperty this[string AName] => new Property(this, AName);

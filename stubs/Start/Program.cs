@@ -40,19 +40,7 @@ namespace RentaRel.Start
                     continue;
                 }
 
-                var at = line.IndexOf('=');
-                var name = line.Substring(0, at).Trim();
-                var value = line.Substring(at + 1).Trim();
-                var kind = "";
-                if (name.Contains(":"))
-                {
-                    kind = name.Substring(name.IndexOf(':') + 1);
-                    name = name.Substring(0, name.IndexOf(':'));
-                }
-                steps.Last().Item3.Set(name, kind == "int" ? int.Parse(value)
-                    : kind == "bool" ? bool.Parse(value)
-                    : kind == "list" ? value.Split(';').Select(s => s.Trim()).Where(s => s.Length > 0).ToList()
-                    : (object)value);
+                steps.Last().Item3.SetFromText(line);
             }
 
             var failed = 0;
