@@ -1392,7 +1392,7 @@ namespace RentaRel.FTPS
                     ItemSource = FTPItemSource.Local
                 };
 
-                var fullPath = dirWithBackslash.EnsureLast("\\") + fileItem.Name;
+                var fullPath = dirWithBackslash.EnsureLast(_fileSystem.Path.DirectorySeparatorChar) + fileItem.Name;
                 var fsFileInfo = _fileSystem.FileInfo.FromFileName(fullPath);
                 item.Size = fsFileInfo.Length;
 

@@ -116,6 +116,7 @@ namespace SBSimpleFTPS
     {
         private FtpClient _client;
         private X509Certificate2 _serverCertificate;
+        private string _lastRefusal;
         private readonly List<string> _features = new List<string>();
         private static readonly Regex UnixLine = new Regex(
             @"^([-dlbcps])\S{9}\S*\s+\d+\s+\S+\s+\S+\s+(\d+)\s+(\w{3}\s+\d{1,2}\s+(?:\d{1,2}:\d{2}|\d{4}))\s+(.+)$");
@@ -234,7 +235,9 @@ namespace SBSimpleFTPS
             if (TransferTimeout > 0)
                 client.Config.DataConnectionReadTimeout = TransferTimeout;
             var type = TransferType == 0 ? FtpDataType.ASCII : FtpDataType.Binary;
-            client.Config.UploadDataType = client.Config.DownloadDataType = type;
+            client.Config.UploadDataType = client.Config.DownloadDataType = client.Config.ListingDataType = type;
+            // The commands are reported as sent, so the action can hide the password itself.
+            client.Config.LogPassword = client.Config.LogUserName = client.Config.LogHost = true;
             client.ValidateCertificate += ValidateCertificate;
             client.LegacyLogger = Log;
 
@@ -251,6 +254,7 @@ namespace SBSimpleFTPS
             }
 
             _client = client;
+            Execute(TransferType == 0 ? "TYPE A" : "TYPE I");
             _features.Clear();
             var features = client.Execute("FEAT");
             if (features.Success)
@@ -337,7 +341,12 @@ namespace SBSimpleFTPS
             if (message.StartsWith("Command:  ", StringComparison.Ordinal))
                 OnControlSendAsString?.Invoke(this, Timing.Replace(message.Substring(10), string.Empty));
             else if (message.StartsWith("Response: ", StringComparison.Ordinal))
-                OnControlReceiveAsString?.Invoke(this, Timing.Replace(message.Substring(10), string.Empty));
+            {
+                LastReceivedReply = Timing.Replace(message.Substring(10), string.Empty);
+                if (LastReceivedReply.StartsWith("4", StringComparison.Ordinal) || LastReceivedReply.StartsWith("5", StringComparison.Ordinal))
+                    _lastRefusal = LastReceivedReply;
+                OnControlReceiveAsString?.Invoke(this, LastReceivedReply);
+            }
         }
 
         #endregion
@@ -354,12 +363,17 @@ namespace SBSimpleFTPS
             }
         }
 
-        private static Exception Translate(Exception e)
+        private Exception Translate(Exception e)
         {
             for (var inner = e; inner != null; inner = inner.InnerException)
             {
                 if (inner is FtpCommandException command && int.TryParse(command.CompletionCode, out var code))
+                {
+                    // The refused reply, not the QUIT that may have followed it.
+                    if (_lastRefusal != null && _lastRefusal.StartsWith(command.CompletionCode, StringComparison.Ordinal))
+                        LastReceivedReply = _lastRefusal;
                     return new EElFTPSUnacceptedReplyError(code);
+                }
             }
             return e is EElFTPSError || e is IOException ? e : new EElFTPSError(e.Message, e);
         }
@@ -541,7 +555,8 @@ namespace SBSimpleFTPS
         {
             var lines = Run(() => Client.ExecuteDownloadText(string.IsNullOrEmpty(Parameters) ? "LIST" : "LIST " + Parameters));
             LastReceivedReply = Client.LastReply.Code + " " + Client.LastReply.Message;
-            foreach (var line in lines.Where(l => l.Length > 0))
+            // FluentFTP puts a heading line before the lines of the answer.
+            foreach (var line in lines.Skip(lines.Count > 0 && lines[0] == "Lines captured:" ? 1 : 0).Where(l => l.Length > 0))
                 OnTextDataLineAsString?.Invoke(this, line);
         }
 
@@ -587,6 +602,8 @@ namespace SBSimpleFTPS
             return progress =>
             {
                 var cancel = false;
+                if (total < 0 && progress.Progress > 0)
+                    total = (long)(progress.TransferredBytes * 100 / progress.Progress);
                 OnProgress?.Invoke(this, total, progress.TransferredBytes, ref cancel);
                 if (cancel)
                     throw new OperationCanceledException("The transfer was cancelled.");
@@ -596,8 +613,7 @@ namespace SBSimpleFTPS
         public void Receive(string Filename, Stream Stream)
         {
             var path = Absolute(Filename);
-            var size = ExtSIZESupported ? GetFileSize(path) : -1;
-            if (!Run(() => Client.DownloadStream(Stream, path, 0, Progress(size))))
+            if (!Run(() => Client.DownloadStream(Stream, path, 0, Progress(-1))))
                 throw new EElFTPSUnacceptedReplyError(int.Parse(Client.LastReply.Code ?? "550"));
         }
 
