@@ -100,9 +100,11 @@ namespace RentaRel.Tests
         [InlineData("AuthMode", 9, "Invalid authentication mode specified.")]
         [InlineData("Username", "nobody", "Unable to connect to FTPS Server. 530 Login incorrect.")]
         [InlineData("CertFile", "/no/such/cert.pem", "Certificate file '/no/such/cert.pem' does not exist")]
+        [InlineData("CompressionLevel", "high", "Invalid compression level")]
+        [InlineData("ProxyType", "bogus", "Invalid proxy type 'bogus'")]
         public void Connect_fails_on_a_refused_setting(string property, object value, string message)
         {
-            Assert.False(Run("FtpsConnectAction", ConnectStep().Set(property, value)));
+            Assert.False(Run("FtpsConnectAction", ConnectStep().Set(property, value).Set("UseProxy", property == "ProxyType")));
             Assert.True(_host.Output.Contains(message), _host.Output);
         }
 
