@@ -104,7 +104,7 @@ namespace RentaRel.Tests
         [InlineData("ProxyType", "bogus", "Invalid proxy type 'bogus'")]
         public void Connect_fails_on_a_refused_setting(string property, object value, string message)
         {
-            Assert.False(Run("FtpsConnectAction", ConnectStep().Set(property, value).Set("UseProxy", property == "ProxyType")));
+            Assert.False(Run("FtpsConnectAction", ConnectStep().Set(property, value).Set("UseProxy", property == "ProxyType").Set("ProxyHost", "127.0.0.1")));
             Assert.True(_host.Output.Contains(message), _host.Output);
         }
 
