@@ -282,6 +282,26 @@ namespace RentaRel.Tests
         }
 
         [Fact]
+        public void Mirror_options_copy_empty_folders_and_dates_and_find_changes_by_checksum()
+        {
+            Connect();
+            Directory.CreateDirectory(Remote("m"));
+            Directory.CreateDirectory(Path.Combine(_local, "empty"));
+            var file = Path.Combine(_local, "f.txt");
+            File.WriteAllText(file, "one");
+            File.SetLastWriteTime(file, new DateTime(2023, 1, 2, 3, 4, 5));
+            var options = MirrorStep(0).Set("MirrorEmptyDirs", true).Set("MirrorDate", true).Set("OverwriteCRC", true)
+                .Set("OverwriteSize", false).Set("SkipCheckSkewTime", true);
+            Assert.True(Run("FtpsMirrorAction", options), _host.Output);
+            Assert.Contains("Server skew is", _host.Output);
+            Assert.True(Directory.Exists(Remote("m/empty")));
+            Assert.InRange((File.GetLastWriteTime(Remote("m/f.txt")) - new DateTime(2023, 1, 2, 3, 4, 5)).Duration(), TimeSpan.Zero, TimeSpan.FromSeconds(5));
+            File.WriteAllText(file, "two");
+            Assert.True(Run("FtpsMirrorAction", options), _host.Output);
+            Assert.Equal("two", File.ReadAllText(Remote("m/f.txt")));
+        }
+
+        [Fact]
         public void Mirror_to_the_local_folder_downloads_the_server_tree()
         {
             Connect();
