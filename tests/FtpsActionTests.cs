@@ -109,6 +109,17 @@ namespace RentaRel.Tests
         }
 
         [Fact]
+        public void Connect_loads_the_certificate_file_and_reports_its_format()
+        {
+            var certificate = Path.Combine(Home, "..", "server.crt");
+            Assert.True(Run("FtpsConnectAction", ConnectStep().Set("CertFile", certificate)), _host.Output);
+            Assert.Contains("PEM certificate '" + certificate + "' successfully loaded", _host.Output);
+            File.WriteAllText(Path.Combine(_local, "bad.pem"), "-----BEGIN CERTIFICATE-----\nnot base64\n-----END CERTIFICATE-----");
+            Assert.False(Run("FtpsConnectAction", ConnectStep().Set("ConnectionName", "Other").Set("CertFile", Path.Combine(_local, "bad.pem"))));
+            Assert.Contains("Failed to load certificate file", _host.Output);
+        }
+
+        [Fact]
         public void Connect_with_global_settings_reads_the_global_values()
         {
             var store = Step().Set("UseGlobalSettings", true).Set("GlobalServer", "127.0.0.1").Set("GlobalPort", 2121)
