@@ -1,7 +1,7 @@
 namespace RentaRel.CustomActionApi.Interop
 {
     /// <summary>
-    /// COM interface imported by type identity; the GUID and DispIds must match the host's type
+    /// COM interface of the host, declared once for the host and the packages; the GUID and DispIds must match the host's type
     /// library exactly, or calls bind to the wrong member or fail at run time.
     /// </summary>
     [System.Runtime.InteropServices.ComImport()]
