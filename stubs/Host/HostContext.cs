@@ -209,7 +209,7 @@ namespace RentaRel.CustomActionApi
             var file = Path.ChangeExtension(action.Assembly.Location, ".properties");
             if (!File.Exists(file))
                 return;
-            bool applies = false, previousWasSection = false;
+            var applies = false;
             foreach (var raw in File.ReadAllLines(file))
             {
                 var line = raw.Trim();
@@ -217,12 +217,10 @@ namespace RentaRel.CustomActionApi
                     continue;
                 if (line.StartsWith("["))
                 {
-                    var section = line.Trim('[', ']');
-                    applies = section == "*" || section == action.Name || applies && previousWasSection;
-                    previousWasSection = true;
+                    var sections = line.Trim('[', ']').Split(',').Select(s => s.Trim());
+                    applies = sections.Any(s => s == "*" || s == action.Name);
                     continue;
                 }
-                previousWasSection = false;
                 if (applies)
                     SetFromText(line, true);
             }

@@ -31,6 +31,7 @@ namespace System.Messaging
     {
         private const string DirectPrefix = "FormatName:DIRECT=OS:";
         private const string PrivatePrefix = @"private$\";
+        private static readonly object StampLock = new object();
         private static long _lastStamp;
 
         private readonly string _machine;
@@ -185,8 +186,9 @@ namespace System.Messaging
             while (true)
             {
                 // Priority 7 first, then arrival order: file names sort in that order.
-                var stamp = Math.Max(DateTime.UtcNow.Ticks, Interlocked.Increment(ref _lastStamp));
-                Interlocked.Exchange(ref _lastStamp, stamp);
+                long stamp;
+                lock (StampLock)
+                    stamp = _lastStamp = Math.Max(_lastStamp + 1, DateTime.UtcNow.Ticks);
                 var file = System.IO.Path.Combine(Folder, string.Format("{0}-{1:D20}.msg", 7 - (int)message.Priority, stamp));
                 try
                 {

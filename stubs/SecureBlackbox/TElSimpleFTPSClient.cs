@@ -525,10 +525,15 @@ namespace SBSimpleFTPS
 
         #region Listings
 
+        private static Regex MaskPattern(string mask, bool caseSensitive)
+        {
+            return new Regex("^" + Regex.Escape(string.IsNullOrEmpty(mask) ? "*" : mask).Replace(@"\*", ".*").Replace(@"\?", ".") + "$",
+                caseSensitive ? RegexOptions.None : RegexOptions.IgnoreCase);
+        }
+
         public void ListDirectory(string Path, ArrayList Listing, string Mask, bool CaseSensitive, bool IncludeFiles, bool IncludeDirectories)
         {
-            var mask = new Regex("^" + Regex.Escape(string.IsNullOrEmpty(Mask) ? "*" : Mask).Replace(@"\*", ".*").Replace(@"\?", ".") + "$",
-                CaseSensitive ? RegexOptions.None : RegexOptions.IgnoreCase);
+            var mask = MaskPattern(Mask, CaseSensitive);
             var items = Run(() => Client.GetListing(Absolute(Path)));
             foreach (var item in items)
             {
@@ -633,12 +638,11 @@ namespace SBSimpleFTPS
         {
             var listing = new ArrayList();
             ListDirectory(Path, listing, "*", CaseSensitive, true, true);
-            var mask = new ArrayList();
-            ListDirectory(Path, mask, Mask, CaseSensitive, true, false);
+            var mask = MaskPattern(Mask, CaseSensitive);
             foreach (TElFTPFileInfo item in listing)
             {
                 var isFolder = item.FileType == TElSimpleFTPSFileType.fileDirectory;
-                if (isFolder && !Recursive || !isFolder && !mask.Cast<TElFTPFileInfo>().Any(m => m.Name == item.Name))
+                if (isFolder && !Recursive || !isFolder && !mask.IsMatch(item.Name))
                     continue;
                 if (isFolder)
                     RemoveFiles(item.Path, Mask, CaseSensitive, true);
