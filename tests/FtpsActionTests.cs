@@ -83,7 +83,7 @@ namespace RentaRel.Tests
         {
             Assert.True(Run("FtpsConnectAction", ConnectStep().Set("DetailedLogging", true)), _host.Output);
             Assert.Contains("Subject: CN=127.0.0.1", _host.Output);
-            Assert.Contains("SEND: PASS [Password Suppressed]", _host.Output);
+            Assert.Single(_host.Output.Split('\n').Where(l => l.Contains("SEND: PASS [Password Suppressed]")));
             Assert.Contains("[Success] FTPS Connection established successfully", _host.Output);
             Assert.True(Run("FtpsCheckIfConnectedAction", Step()), _host.Output);
             Assert.True(Run("FtpsNoopAction", Step()), _host.Output);
@@ -208,7 +208,11 @@ namespace RentaRel.Tests
             Assert.True(File.Exists(Path.Combine(target, "c.log")));
             Assert.False(Run("FtpsDownloadFilesAction", Step().Set("RemoteDir", "many").Set("FileSpec", "*.txt").Set("LocalDir", target)));
             Assert.Contains("already exists", _host.Output);
-            Assert.False(Run("FtpsDownloadFilesAction", Step().Set("RemoteDir", "many").Set("FileSpec", "*.zip").Set("LocalDir", target).Set("FailIfZeroFiles", true)));
+            Directory.CreateDirectory(Remote("none"));
+            Assert.True(Run("FtpsDownloadFilesAction", Step().Set("RemoteDir", "none").Set("LocalDir", target)), _host.Output);
+            Assert.Contains("No files to download", _host.Output);
+            Assert.False(Run("FtpsDownloadFilesAction", Step().Set("RemoteDir", "none").Set("LocalDir", target).Set("FailIfZeroFiles", true)));
+            Assert.Contains("[Error] Zero files downloaded", _host.Output);
         }
 
         [Fact]
@@ -235,8 +239,9 @@ namespace RentaRel.Tests
             Connect();
             var file = Put("sized.txt", new string('x', 2048));
             File.SetLastWriteTime(file, new DateTime(2024, 5, 6, 7, 8, 0));
-            Assert.True(Run("FtpsGetFileDateAction", Step().Set("RemoteFile", "sized.txt").Set("OutputVariable", "D").Set("OutputFormat", "ShortDate")), _host.Output);
-            Assert.Equal(new DateTime(2024, 5, 6).ToShortDateString(), _host.Session.Variables["D"]);
+            Assert.True(Run("FtpsGetFileDateAction", Step().Set("RemoteFile", "sized.txt").Set("OutputVariable", "D").Set("OutputFormat", "DateTime")), _host.Output);
+            // The listing's date is the file's local time, as MDTM gives it, in any time zone.
+            Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 0).ToString(System.Globalization.CultureInfo.InvariantCulture), _host.Session.Variables["D"]);
             Assert.True(Run("FtpsGetFileSizeAction", Step().Set("RemoteFile", "sized.txt").Set("OutputVariable", "S")), _host.Output);
             Assert.Equal("2 KB", _host.Session.Variables["S"]);
             Assert.True(Run("FtpsGetFileSizeAction", Step().Set("RemoteFile", "sized.txt").Set("OutputVariable", "S").Set("RawFileSize", true)), _host.Output);
@@ -253,9 +258,9 @@ namespace RentaRel.Tests
         {
             Connect();
             var bytes = Encoding.ASCII.GetBytes("123456789");
-            File.WriteAllBytes(Remote("sum.txt"), bytes);
+            File.WriteAllBytes(Remote("my sum.txt"), bytes);
             expected = expected ?? string.Concat((method == "MD5" ? (HashAlgorithm)MD5.Create() : SHA1.Create()).ComputeHash(bytes).Select(b => b.ToString("X2")));
-            Assert.True(Run("FtpsGetRemoteChecksumAction", Step().Set("RemoteFile", "sum.txt").Set("ChecksumMethod", method).Set("OutputVariable", "C")), _host.Output);
+            Assert.True(Run("FtpsGetRemoteChecksumAction", Step().Set("RemoteFile", "my sum.txt").Set("ChecksumMethod", method).Set("OutputVariable", "C")), _host.Output);
             Assert.Equal(expected, (string)_host.Session.Variables["C"], StringComparer.OrdinalIgnoreCase);
         }
 
@@ -319,9 +324,18 @@ namespace RentaRel.Tests
             Put("m/a.txt", "a");
             Put("m/d/b.txt", "b");
             File.WriteAllText(Path.Combine(_local, "local-only.txt"), "x");
-            Assert.True(Run("FtpsMirrorAction", MirrorStep(1)), _host.Output);
+            var options = MirrorStep(1).Set("OverwriteDate", true).Set("MirrorDate", true).Set("OverwriteCRC", true).Set("LogFiles", true);
+            Func<int> downloads = () => _host.Output.Split('\n').Count(l => l.Contains("Downloading /"));
+            Assert.True(Run("FtpsMirrorAction", options), _host.Output);
             Assert.Equal("b", File.ReadAllText(Path.Combine(_local, "d", "b.txt")));
             Assert.False(File.Exists(Path.Combine(_local, "local-only.txt")));
+            Assert.Equal(2, downloads());
+            Assert.True(Run("FtpsMirrorAction", options), _host.Output);
+            Assert.Equal(2, downloads());
+            // A same-size change with the same date is found only by its checksum.
+            File.SetLastWriteTime(Put("m/d/b.txt", "c"), File.GetLastWriteTime(Path.Combine(_local, "d", "b.txt")));
+            Assert.True(Run("FtpsMirrorAction", options), _host.Output);
+            Assert.Equal("c", File.ReadAllText(Path.Combine(_local, "d", "b.txt")));
         }
 
         [Fact]

@@ -244,9 +244,8 @@ namespace RentaRel.FTPS
         public event EventHandler<FileOperationResultArgs> FileOperationResult;
 
         /// <summary>
-        /// A null eldosClient makes the FTPSClient getter build a default client; since that getter
-        /// already hooks events, the HookConnectionEvents call below attaches them a second time in
-        /// that case.
+        /// A null eldosClient makes the FTPSClient getter build a default client, which hooks its
+        /// events itself; a given client is hooked here.
         /// </summary>
         public FTPSObject(IElSimpleFTPSClient eldosClient, IFileSystem fileSystem, string name)
         {
@@ -254,7 +253,7 @@ namespace RentaRel.FTPS
             // created here gets no Windows certificate storage.
             _ftpsClient = eldosClient ?? FTPSClient;
             _fileSystem = fileSystem;
-            HookConnectionEvents();
+            if (eldosClient != null) HookConnectionEvents();
 
             Name = name;
 
@@ -1482,6 +1481,9 @@ namespace RentaRel.FTPS
                         if (isExcluded(dirItem.Name))
                             continue;
                         item.Data.Size = dirItem.Size;
+                        item.Data.LastEdited = dirItem.FileDate;
+                        if (overwriteCRC)
+                            item.Data.CRC = GetRemoteChecksum(currentDir + "/" + dirItem.Name, 0);
                         item.Data.ItemType = FTPItemType.File;
                         mirrorDifferences.AddChild(item);
                         break;

@@ -490,7 +490,7 @@ namespace SBSimpleFTPS
         {
             var command = CheckMethod == 0 ? "XCRC " : CheckMethod == 1 ? "XMD5 " : "XSHA1 ";
             var range = StartPoint >= 0 ? " " + StartPoint + (EndPoint >= 0 ? " " + EndPoint : string.Empty) : string.Empty;
-            var words = Command(command + AFileName + range).Message.Trim().Split(' ');
+            var words = Command(command + "\"" + AFileName + "\"" + range).Message.Trim().Split(' ');
             return words[words.Length - 1].ToUpperInvariant();
         }
 
@@ -548,7 +548,7 @@ namespace SBSimpleFTPS
                     Name = item.Name,
                     Path = item.FullName,
                     Size = item.Size,
-                    FileDate = item.Modified,
+                    FileDate = DateTime.SpecifyKind(item.Modified, DateTimeKind.Utc).ToLocalTime(),
                     FileType = type,
                     RawData = item.Input
                 });

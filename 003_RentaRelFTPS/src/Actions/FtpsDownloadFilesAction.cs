@@ -116,11 +116,10 @@ namespace RentaRel.FTPS.Actions
 				return false;
 			}
 
-			// An empty list ends the step as a failure even when FailIfZeroFiles is off.
+			// An empty list fails the step below only when FailIfZeroFiles is on.
 			if (_fileList.Count == 0)
 			{
 				SendMessage("No files to download", MessageType.Debug);
-				return false;
 			}
 
 			// Both clocks start just before the first transfer so listing time is not counted in
