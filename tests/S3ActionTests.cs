@@ -137,6 +137,20 @@ namespace RentaRel.Tests
         }
 
         [Fact]
+        public void BucketDownloadDirectory_stopped_by_the_user_ends_the_transfer_before_it_returns()
+        {
+            CreateBucket();
+            for (var i = 0; i < 20; i++)
+                Put("dir/" + i.ToString("00"), "x");
+            var folder = TestHost.TempFolder();
+            _host.Session.StopSignalled = true;
+            Assert.False(_host.Run<S3BucketDownloadDirectory>(Store(_bucket).Set("PrefixKey", "dir").Set("FolderPath", folder)));
+            Assert.Contains("Download was aborted by user.", _host.Output);
+            System.Threading.Thread.Sleep(2000);
+            Assert.Empty(Directory.GetFiles(folder));
+        }
+
+        [Fact]
         public void BucketDeleteObject_deletes_the_listed_keys_only()
         {
             CreateBucket();

@@ -80,6 +80,10 @@ namespace RentaRel.S3.Actions
                 SendMessage(String.Format("Creation failed with [{0}].", exception.Message), MessageType.Error);
                 return false;
             }
+            finally
+            {
+                client.Dispose();
+            }
 
 
 

@@ -66,6 +66,10 @@ namespace RentaRel.S3.Actions
                 SendMessage(String.Format("Deletion failed with [{0}].", exception.Message), MessageType.Error);
                 return false;
             }
+            finally
+            {
+                client.Dispose();
+            }
 
            
 

@@ -89,6 +89,10 @@ namespace RentaRel.S3.Actions
                 SendMessage(String.Format("Deletion failed with [{0}].", exception.Message), MessageType.Error);
                 return false;
             }
+            finally
+            {
+                client.Dispose();
+            }
 
             Context.SendProgressMessage("Deletion complete", 100);
             SendMessage(String.Format("Deletion of keys from [{0}] in region [{1}] succeeded!", deleteRequest.BucketName, regionEndpoint.DisplayName),

@@ -66,6 +66,7 @@ namespace RentaRel.S3.Actions
             if (!Directory.Exists(folderPath))
             {
                 SendMessage(String.Format("The directory [{0}] does not exist.", folderPath), MessageType.Error);
+                client.Dispose();
                 return false;
             }
 
@@ -82,6 +83,7 @@ namespace RentaRel.S3.Actions
             SendMessage(
                 String.Format("Started download of [{0}] from bucket [{1}] to [{2}].", downloadRequest.S3Directory,
                               downloadRequest.BucketName, downloadRequest.LocalDirectory), MessageType.Detail);
+            using (client)
             using (var fileTransferUtility = new TransferUtility(client))
             {
                 SendMessage(String.Format("Downloading [{0}] from bucket [{1}] in region [{2}]...",
@@ -108,13 +110,16 @@ namespace RentaRel.S3.Actions
                 // about that time.
                 while (!asyncResult.IsCompleted)
                 {
-                    // Returning here leaves the using block and disposes the transfer utility
-                    // while the transfer may still be running.
                     if (ActionStoppedByUser)
                     {
                         try
                         {
                             SendMessage("Aborting download...", MessageType.Detail);
+                            // The transfer has no cancel call: disposing its client makes its next
+                            // request fail, so it ends after the file in progress, and it is waited
+                            // for so nothing is still downloading once the action returns.
+                            client.Dispose();
+                            asyncResult.AsyncWaitHandle.WaitOne();
                             SendMessage(
                                 String.Format("Download of [{0}] from bucket [{1}] in region [{2}] was aborted.",
                                               downloadRequest.S3Directory, downloadRequest.BucketName,
@@ -164,9 +169,10 @@ namespace RentaRel.S3.Actions
         {
             try
             {
-                // Worked example: 512 of 2048 bytes gives 25.0, sent as 25; a TotalBytes of 0
-                // yields NaN or infinity before the int cast.
-                double percentage = (double)downloadDirectoryProgressArgs.TransferredBytes/
+                // Worked example: 512 of 2048 bytes gives 25.0, sent as 25; a TotalBytes of 0 (only
+                // empty objects) leaves nothing to transfer, so it counts as 100.
+                double percentage = downloadDirectoryProgressArgs.TotalBytes == 0 ? 100 :
+                                    (double)downloadDirectoryProgressArgs.TransferredBytes/
                                     (double)downloadDirectoryProgressArgs.TotalBytes*100;
                 Context.SendProgressMessage(String.Format("Downloading [{0}]", downloadDirectoryProgressArgs.CurrentFile),
                                             (int) percentage);

@@ -75,6 +75,7 @@ namespace RentaRel.S3.Actions
             SendMessage(
                 String.Format("Started download of [{0}] from bucket [{1}] to [{2}].", downloadRequest.Key,
                               downloadRequest.BucketName, downloadRequest.FilePath), MessageType.Detail);
+            using (client)
             using (var fileTransferUtility = new TransferUtility(client))
             {
                 SendMessage(String.Format("Downloading [{0}] from bucket [{1}] in region [{2}]...",

@@ -63,6 +63,10 @@ namespace RentaRel.S3.Actions
                 SendMessage(String.Format("Listing failed with [{0}].", exception.Message), MessageType.Error);
                 return false;
             }
+            finally
+            {
+                client.Dispose();
+            }
 
             StringBuilder stringBuilder = new StringBuilder();
             SendMessage(String.Format("Listing for [{0}] - [CreationDate] [BucketName]", regionEndpoint.DisplayName));

@@ -210,6 +210,7 @@ namespace RentaRel.S3.Actions
 
             #region Upload
         
+            using (s3Client)
             using (TransferUtility utility = new TransferUtility(s3Client))
             {
                 SendMessage(string.Format("Uploading [{0}] to bucket [{1}]...", request.Directory, request.BucketName), MessageType.Verbose);
@@ -251,10 +252,8 @@ namespace RentaRel.S3.Actions
                                 BucketName = request.BucketName
                             }).MultipartUploads;
 
-                            // The first in the list is the one.
-                            MultipartUpload upload = uploads.FirstOrDefault(x => x.Key == request.KeyPrefix);
-                            // The match is on the key prefix itself, so an upload is found only
-                            // when a pending multipart key equals the prefix exactly.
+                            // The first in the list is the one; each file's key starts with the key prefix.
+                            MultipartUpload upload = uploads.FirstOrDefault(x => x.Key.StartsWith(request.KeyPrefix));
                             if (upload != null)
                             {
                                 SendMessage("Upload found stopping upload...", MessageType.Verbose);
@@ -282,9 +281,11 @@ namespace RentaRel.S3.Actions
                             }       
                             
                             // Reached when no matching upload was found or the abort returned
-                            // NotFound; the loop keeps polling and the stop check runs again on
-                            // the next pass.
+                            // NotFound; the stop still ends the run, and disposing the client on
+                            // the way out fails the transfer's next request.
                             SendMessage(string.Format("Upload of [{0}] to bucket [{1}] in region [{2}] failed to abort.", request.Directory, request.BucketName, regionEndPoint.DisplayName), MessageType.Error);
+
+                            return false;
                         }
                         catch (AmazonS3Exception exception)
                         {
@@ -350,8 +351,8 @@ namespace RentaRel.S3.Actions
             try
             {
                 // Percentage of bytes sent across the whole folder; 512 of 2048 bytes gives 25. A
-                // TotalBytes of zero gives NaN, and casting that to int does not throw.
-                double progress = ((double)uploadDirectoryProgressArgs.TransferredBytes / (double)uploadDirectoryProgressArgs.TotalBytes) * 100;
+                // TotalBytes of zero (only empty files) leaves nothing to send, so it counts as 100.
+                double progress = uploadDirectoryProgressArgs.TotalBytes == 0 ? 100 : ((double)uploadDirectoryProgressArgs.TransferredBytes / (double)uploadDirectoryProgressArgs.TotalBytes) * 100;
                 // The cast truncates, so 99.9 is reported as 99; the final 100 is sent after the
                 // upload ends.
                 Context.SendProgressMessage(string.Format("Uploading [{0}]", uploadDirectoryProgressArgs.CurrentFile), (int)progress);           

@@ -171,6 +171,7 @@ namespace RentaRel.S3.Actions
 
             #region Upload
         
+            using (s3Client)
             using (TransferUtility utility = new TransferUtility(s3Client))
             {
                 SendMessage(string.Format("Uploading [{0}] to bucket [{1}]...", request.FilePath, request.BucketName), MessageType.Verbose);
@@ -243,9 +244,11 @@ namespace RentaRel.S3.Actions
                             }      
                             
                             // Reached when no matching upload was found or the abort returned
-                            // NotFound; the loop keeps polling and the stop check runs again on
-                            // the next pass.
+                            // NotFound; the stop still ends the run, and disposing the client on
+                            // the way out fails the transfer's next request.
                             SendMessage(string.Format("Upload of [{0}] to bucket [{1}] in region [{2}] failed to abort.", request.FilePath, request.BucketName, regionEndPoint.DisplayName), MessageType.Error);
+
+                            return false;
                         }
                         catch (AmazonS3Exception exception)
                         {
