@@ -122,6 +122,9 @@ namespace RentaRel.Tests
             var message = queue.EndReceive(queue.BeginReceive(TimeSpan.Zero));
             message.Formatter = new XmlMessageFormatter { TargetTypes = new[] { typeof(MessageQueueCriteria) } };
             Assert.Equal("", ((MessageQueueCriteria)message.Body).MachineName);
+            Assert.False(_host.Run<FBMSMQSendXmlMessage>(ByPath(queue.Path).Set("AssemblyPath", typeof(MessageQueueCriteria).Assembly.Location)
+                .Set("Type", "No.Such.Type")));
+            Assert.Contains("[statusError] An error occured while sending the message:", _host.Output);
         }
 
         [Fact]

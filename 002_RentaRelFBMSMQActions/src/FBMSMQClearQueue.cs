@@ -41,6 +41,10 @@ namespace RentaRel.FBMSMQActions
 
                 return false;
             }
+            finally
+            {
+                queue.Close();
+            }
             
             return true;
         }

@@ -68,8 +68,17 @@ namespace RentaRel.FBMSMQActions
             MessageQueueCriteria Criteria = new MessageQueueCriteria();
             Criteria.MachineName = Machine;
 
-            // search public queues
-            MessageQueue[] PublicQueues = MessageQueue.GetPublicQueues( Criteria );
+            // search public queues; without a directory service (a workgroup machine) the
+            // search fails, and only the private queues are searched
+            MessageQueue[] PublicQueues;
+            try
+            {
+                PublicQueues = MessageQueue.GetPublicQueues( Criteria );
+            }
+            catch( MessageQueueException )
+            {
+                PublicQueues = new MessageQueue[0];
+            }
 
             foreach( MessageQueue Queue in PublicQueues )
             {

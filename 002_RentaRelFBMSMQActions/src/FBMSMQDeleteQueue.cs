@@ -43,6 +43,10 @@ namespace RentaRel.FBMSMQActions
                 Context.SendLogMessage( e.Message, StatusType.statusError );
                 return false;
             }
+            finally
+            {
+                queue.Close();
+            }
 
             return true;
         }

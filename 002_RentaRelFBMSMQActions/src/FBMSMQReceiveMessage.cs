@@ -71,6 +71,8 @@ namespace RentaRel.FBMSMQActions
                 switch( (MessageBodyType)BodyType )
                 {
                     case MessageBodyType.PlainText:
+                    // Unknown body types are read as plain text.
+                    default:
                         if( !FBMSMQCommon.StringIsNullOrEmpty( BodyVariable ) )
                             Context.SetVariable( BodyVariable, msg.Body );
                         break;

@@ -122,6 +122,10 @@ namespace RentaRel.FBMSMQActions
 
                 return false;
             }
+            finally
+            {
+                queue.Close();
+            }
 
 			return true;
 		}

@@ -38,7 +38,7 @@ namespace RentaRel.FBMSMQActions
 
             try
             {
-                // Any failure from here on is caught and ignored, so the step still returns true.
+                // Any failure from here on is logged and fails the step.
                 Assembly inp = Assembly.LoadFile( AssemblyPath );
                 Type type = inp.GetType( ClassName, true );
                 object obj = Activator.CreateInstance( type );
@@ -54,8 +54,11 @@ namespace RentaRel.FBMSMQActions
 
                 queue.Send( obj );
             }
-			catch
+			catch( System.Exception e )
 			{
+                Context.SendLogMessage( "An error occured while sending the message: " + e.Message, StatusType.statusError );
+
+                return false;
 			}
             finally
             {

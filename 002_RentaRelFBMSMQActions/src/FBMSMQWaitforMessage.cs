@@ -46,6 +46,7 @@ namespace RentaRel.FBMSMQActions
         public bool OnExecute( ICustomActionExecuteContext Context )
         {
             MessageQueue queue;
+            MessageEnumerator Enumerator = null;
 
             int TimeoutPeriod = Context.Properties.get_PropertyAsInteger( "Timeout" );
             bool RemoveMessage = Context.Properties.get_PropertyAsBoolean( "RemoveMessage" );
@@ -79,7 +80,7 @@ namespace RentaRel.FBMSMQActions
 
                 // This enumerator follows the queue live, so new messages can show up on the next
                 // pass.
-                MessageEnumerator Enumerator = queue.GetMessageEnumerator2();
+                Enumerator = queue.GetMessageEnumerator2();
 
                 while( !Context.IsStopSignalled )
                 {
@@ -101,6 +102,8 @@ namespace RentaRel.FBMSMQActions
                             switch( (MessageBodyType)BodyType )
                             {
                                 case MessageBodyType.PlainText:
+                                // Unknown body types are read as plain text.
+                                default:
                                     // The variable name is checked before expansion, so a name
                                     // that expands to nothing is still written.
                                     if( !FBMSMQCommon.StringIsNullOrEmpty( Context.Properties.PropertyAsString( "MessageBodyVariable" ) ) )
@@ -146,6 +149,8 @@ namespace RentaRel.FBMSMQActions
             }
             finally
             {
+                if( Enumerator != null )
+                    Enumerator.Close();
                 queue.Close();
             }
 

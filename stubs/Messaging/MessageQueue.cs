@@ -366,6 +366,12 @@ namespace System.Messaging
             File.Delete(_file);
             _current = null;
         }
+
+        /// <summary>Holds no handle here; leaves the enumerator before its first message.</summary>
+        public void Close()
+        {
+            Reset();
+        }
     }
 
     public enum MessageQueueErrorCode
