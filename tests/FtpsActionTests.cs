@@ -124,8 +124,10 @@ namespace RentaRel.Tests
         {
             var store = Step().Set("UseGlobalSettings", true).Set("GlobalServer", "127.0.0.1").Set("GlobalPort", 2121)
                 .Set("GlobalUsername", "rentarel").Set("GlobalToken", "rentarel").Set("GlobalAllowSelfSigned", true)
-                .Set("GlobalAllowTLS12", true).Set("GlobalPassiveMode", true).Set("GlobalEncryptDataChannel", true).Set("Server", "");
+                .Set("GlobalAllowTLS12", true).Set("GlobalPassiveMode", true).Set("GlobalEncryptDataChannel", true).Set("Server", "")
+                .Set("UseProxy", true).Set("UseGlobalProxy", true).Set("GlobalProxyHost", "127.0.0.1").Set("GlobalProxyType", "None").Set("GlobalProxyToken", "proxy-token");
             Assert.True(Run("FtpsConnectAction", store), _host.Output);
+            Assert.Equal("proxy-token", ((RentaRel.FTPS.FTPSObject)_host.Session.AquireProjectObject("Test", "FTPS")).ProxyPassword);
         }
 
         [Fact]
@@ -166,6 +168,8 @@ namespace RentaRel.Tests
             Assert.Equal("list/one.txt", _host.Session.Variables["L"]);
             Assert.True(Run("FtpsListDirectoryAction", Step().Set("RemoteDir", "list").Set("FormatMode", "fmCustom").Set("CustomFormat", "[Name]:[SizeRaw]:[Type]").Set("OutputVariable", "L")), _host.Output);
             Assert.Equal(new[] { "one.txt:1:File", "two.log:2:File" }, ((string)_host.Session.Variables["L"]).Split(new[] { Environment.NewLine }, StringSplitOptions.None).OrderBy(l => l));
+            Assert.True(Run("FtpsListDirectoryAction", Step().Set("RemoteDir", "/" + _dir + "/list").Set("FormatMode", "fmPaths").Set("OutputVariable", "L")), _host.Output);
+            Assert.Contains("/" + _dir + "/list/one.txt", ((string)_host.Session.Variables["L"]).Split(new[] { Environment.NewLine }, StringSplitOptions.None));
         }
 
         [Fact]
@@ -208,6 +212,11 @@ namespace RentaRel.Tests
             Assert.True(File.Exists(Path.Combine(target, "c.log")));
             Assert.False(Run("FtpsDownloadFilesAction", Step().Set("RemoteDir", "many").Set("FileSpec", "*.txt").Set("LocalDir", target)));
             Assert.Contains("already exists", _host.Output);
+            Put("many/d.txt", "d");
+            Directory.CreateDirectory(Path.Combine(target, "d.txt"));
+            Assert.True(Run("FtpsDownloadFilesAction", Step().Set("RemoteDir", "many").Set("FileSpec", "*.txt").Set("LocalDir", target)
+                .Set("OverwriteExisting", true).Set("IgnoreFailures", true)), _host.Output);
+            Assert.Contains("[Warning] Failed to download file 'd.txt'.", _host.Output);
             Directory.CreateDirectory(Remote("none"));
             Assert.True(Run("FtpsDownloadFilesAction", Step().Set("RemoteDir", "none").Set("LocalDir", target)), _host.Output);
             Assert.Contains("No files to download", _host.Output);
@@ -229,6 +238,10 @@ namespace RentaRel.Tests
             Assert.True(Run("FTPSUploadFilesAction", Step().Set("UploadFiles", false).Set("FileSet", Path.Combine(_local, "set") + "|*.txt")), _host.Output);
             Assert.Equal("top", File.ReadAllText(Remote("top.txt")));
             Assert.Equal("low", File.ReadAllText(Remote("deep/low.txt")));
+            File.Delete(Remote("top.txt"));
+            Directory.CreateDirectory(Remote("top.txt"));
+            Assert.True(Run("FTPSUploadFilesAction", Step().Set("UploadFiles", false).Set("FileSet", Path.Combine(_local, "set") + "|*.txt").Set("IgnoreFailures", true)), _host.Output);
+            Assert.Contains("[Warning] Failed to upload file '" + Path.Combine(_local, "set", "top.txt") + "'. 550", _host.Output);
             Assert.False(Run("FTPSUploadFilesAction", Step().Set("FileList", new System.Collections.Generic.List<string> { "/no/such/file" }).Set("FailIfNoUploads", true)));
             Assert.Contains("No files were uploaded", _host.Output);
         }
@@ -289,9 +302,10 @@ namespace RentaRel.Tests
             File.WriteAllText(Path.Combine(_local, "same.txt"), "same");
             File.WriteAllText(Path.Combine(_local, "sub", "new.txt"), "new");
             File.WriteAllText(Path.Combine(_local, "skip.tmp"), "excluded");
+            File.WriteAllText(Path.Combine(_local, "skip.log"), "excluded");
             Put("m/same.txt", "same");
             Put("m/orphan.txt", "orphan");
-            Assert.True(Run("FtpsMirrorAction", MirrorStep(0).Set("ExcludeItems", new System.Collections.Generic.List<string> { "File Mask=*.tmp" })), _host.Output);
+            Assert.True(Run("FtpsMirrorAction", MirrorStep(0).Set("ExcludeItems", new System.Collections.Generic.List<string> { "File Mask=*.tmp", "File Mask=*.log" })), _host.Output);
             Assert.Equal(new[] { "same.txt", "sub/new.txt" }, Directory.GetFiles(Remote("m"), "*", SearchOption.AllDirectories)
                 .Select(f => f.Substring(Remote("m").Length + 1)).OrderBy(f => f));
             Assert.Contains("[Success] FTP Mirror completed successfully", _host.Output);
@@ -336,6 +350,10 @@ namespace RentaRel.Tests
             File.SetLastWriteTime(Put("m/d/b.txt", "c"), File.GetLastWriteTime(Path.Combine(_local, "d", "b.txt")));
             Assert.True(Run("FtpsMirrorAction", options), _host.Output);
             Assert.Equal("c", File.ReadAllText(Path.Combine(_local, "d", "b.txt")));
+            Put("m/d/other.dat", "not included");
+            Assert.True(Run("FtpsMirrorAction", options.Set("UseIncludeFilter", true).Set("IncludeFilter", "*.txt")), _host.Output);
+            Assert.True(File.Exists(Path.Combine(_local, "d", "b.txt")));
+            Assert.False(File.Exists(Path.Combine(_local, "d", "other.dat")));
         }
 
         [Fact]

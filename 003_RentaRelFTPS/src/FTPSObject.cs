@@ -249,11 +249,7 @@ namespace RentaRel.FTPS
         /// </summary>
         public FTPSObject(IElSimpleFTPSClient eldosClient, IFileSystem fileSystem, string name)
         {
-            // The getter reads _winCertStorage, which is still null at this point, so a client
-            // created here gets no Windows certificate storage.
-            _ftpsClient = eldosClient ?? FTPSClient;
             _fileSystem = fileSystem;
-            if (eldosClient != null) HookConnectionEvents();
 
             Name = name;
 
@@ -272,6 +268,10 @@ namespace RentaRel.FTPS
                     Provider = TSBStorageProviderType.ptDefault,
                     StorageType = TSBStorageType.stSystem
                 };
+
+            // Built after the storages, so a default client gets the Windows certificate storage.
+            _ftpsClient = eldosClient ?? FTPSClient;
+            if (eldosClient != null) HookConnectionEvents();
 
             // These are seconds; Connect multiplies them by 1000 before handing them to the
             // client, e.g. 60 becomes 60000.
@@ -299,6 +299,7 @@ namespace RentaRel.FTPS
         {
             Reset();
             _memoryCertStorage?.Dispose();
+            _winCertStorage?.Dispose();
         }
 
         // Public method for reset.
@@ -307,18 +308,18 @@ namespace RentaRel.FTPS
             if (_ftpsClient == null)
                 return;
 
-            // Close and unhook are inside try so the client is still disposed if Close throws; in
-            // that case the handlers stay attached to the disposed client.
+            // Close is inside try so the client is still unhooked, disposed and dropped if Close
+            // throws.
             try
             {
                 _ftpsClient.Close(true);
-                UnHookConnectionEvents();
             }
             finally
             {
+                UnHookConnectionEvents();
                 _ftpsClient.Dispose();
+                _ftpsClient = null;
             }
-            _ftpsClient = null;
         }
 
         /// <summary>
@@ -941,8 +942,7 @@ namespace RentaRel.FTPS
 
         /// <summary>
         /// Runs inside Connect; throwing here aborts the connection attempt with the load failure
-        /// reason. On success it raises MessageSent without a null check, so it requires a
-        /// subscriber.
+        /// reason. On success it raises MessageSent for any subscriber.
         /// </summary>
         private void CertificateHelper_CertificateLoaded(object sender, CertificateLoadedEventArgs e)
         {
@@ -952,7 +952,7 @@ namespace RentaRel.FTPS
             if (e.Success)
             {
                 string message = $"{e.CertificateType} certificate '{e.CertificateFile}' successfully loaded";
-                MessageSent(this, new MessageSentEventArgs(message));
+                MessageSent?.Invoke(this, new MessageSentEventArgs(message));
             }
             else
             {
@@ -1322,9 +1322,8 @@ namespace RentaRel.FTPS
                 SendMessage($"Generated file list in [{sw.ElapsedMilliseconds} milliseconds]", MessageType.normal);
             }
 
-            // Reset also stops the watch, so timing restarts only if LogDifferences starts it
-            // again; otherwise the evaluation time reported below is 0.
-            sw.Reset();
+            // Restarted from zero, so the evaluation time reported below is timed on its own.
+            sw.Restart();
 
             bool updateTree;
 

@@ -192,8 +192,8 @@ namespace RentaRel.FTPS.Actions
                 var orphanAtParent = false;
 
                 // This is a merge walk over two sorted lists, which needs the node children and
-                // the target listing in the same order; the listing is sorted ignoring case but
-                // compared here with case, so differing casing can misalign matches.
+                // the target listing in the same order; both are sorted ignoring case, and are
+                // compared here the same way.
                 var targetList = GetSortedFolderContents(target);
 
                 int targetListIndex = 0;
@@ -203,7 +203,7 @@ namespace RentaRel.FTPS.Actions
                 while (targetListIndex < targetList.Count && nodeChildIndex < node.ChildrenCount())
                 {
                     var childName = node.Children[nodeChildIndex].Data;
-                    var result = string.Compare(targetList[targetListIndex], childName.Name, StringComparison.InvariantCulture);
+                    var result = string.Compare(targetList[targetListIndex], childName.Name, StringComparison.InvariantCultureIgnoreCase);
                     
                     if (result == 0) // the folders match, so just do a next step
                     {

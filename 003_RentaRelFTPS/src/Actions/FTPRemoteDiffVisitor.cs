@@ -309,7 +309,8 @@ namespace RentaRel.FTPS.Actions
         }
 
         /// <summary>
-        /// The checksum is asked for the folder path passed in; the file name is unused.
+        /// The checksum is asked by bare name, so it depends on the connection already sitting in
+        /// the file's folder.
         /// </summary>
         protected override string GetTargetFileCRC(string target, string name, FTPItem fptItem)
         {

@@ -46,45 +46,8 @@ namespace RentaRel.FTPS.Actions
         return false;
 
       // Subscribed before the settings are copied so messages raised while they are applied are
-      // logged; removed again in the finally block.
+      // logged; removed again in the finally block, which also runs when a setting is refused.
       _connectionObject.ConnectionMessage += OnConnectionMessage;
-      _connectionObject.Server = Server;
-      _connectionObject.Port = Port;
-      _connectionObject.Username = Username;
-      _connectionObject.Password = Password;
-      _connectionObject.CertificateFile = CertFile;
-      _connectionObject.CertificatePassword = CertPassword;
-      _connectionObject.UseSSLSessionResumption = UseSSLSessionResumption;
-      _connectionObject.UseCompression = UseCompression;
-      _connectionObject.CompressionLevel = CompressionLevel;
-      _connectionObject.ListenTimeout = ListenTimeout;
-      _connectionObject.SocketTimeout = SocketTimeout;
-      _connectionObject.TransferTimeout = TransferTimeout;
-      _connectionObject.PassiveMode = PassiveMode;
-      _connectionObject.ImplicitSsl = ImplicitSsl;
-      _connectionObject.EncryptData = EncryptDataChannel;
-      // The connection object takes binary mode, so the ASCII option is inverted here.
-      _connectionObject.BinaryTransfer = !AsciiTransferMode;
-      _connectionObject.AllowSelfSignedCerts = AllowSelfSigned;
-      _connectionObject.AllowSsl2 = AllowSsl2;
-      _connectionObject.AllowSsl3 = AllowSsl3;
-      _connectionObject.AllowTls1 = AllowTls1;
-      _connectionObject.AllowTls11 = AllowTls11;
-      _connectionObject.AllowTls12 = AllowTls12;
-      _connectionObject.AuthMode = AuthMode;
-      _connectionObject.UseProxy = UseProxy;
-      
-      // Proxy details are only read when a proxy is used, so an unset proxy type or port is never
-      // parsed when the proxy is off.
-      if ( UseProxy )
-      {
-        _connectionObject.ProxyHost = ProxyHost;
-        _connectionObject.ProxyPort = ProxyPort;
-        _connectionObject.ProxyUser = ProxyUsername;
-        _connectionObject.ProxyPassword = ProxyPassword;
-        _connectionObject.ProxyType = ProxyType;
-      }
-
       try
       {
         // Handlers are attached only for the duration of the connect and always removed in the
@@ -98,6 +61,43 @@ namespace RentaRel.FTPS.Actions
 
         try
         {
+          _connectionObject.Server = Server;
+          _connectionObject.Port = Port;
+          _connectionObject.Username = Username;
+          _connectionObject.Password = Password;
+          _connectionObject.CertificateFile = CertFile;
+          _connectionObject.CertificatePassword = CertPassword;
+          _connectionObject.UseSSLSessionResumption = UseSSLSessionResumption;
+          _connectionObject.UseCompression = UseCompression;
+          _connectionObject.CompressionLevel = CompressionLevel;
+          _connectionObject.ListenTimeout = ListenTimeout;
+          _connectionObject.SocketTimeout = SocketTimeout;
+          _connectionObject.TransferTimeout = TransferTimeout;
+          _connectionObject.PassiveMode = PassiveMode;
+          _connectionObject.ImplicitSsl = ImplicitSsl;
+          _connectionObject.EncryptData = EncryptDataChannel;
+          // The connection object takes binary mode, so the ASCII option is inverted here.
+          _connectionObject.BinaryTransfer = !AsciiTransferMode;
+          _connectionObject.AllowSelfSignedCerts = AllowSelfSigned;
+          _connectionObject.AllowSsl2 = AllowSsl2;
+          _connectionObject.AllowSsl3 = AllowSsl3;
+          _connectionObject.AllowTls1 = AllowTls1;
+          _connectionObject.AllowTls11 = AllowTls11;
+          _connectionObject.AllowTls12 = AllowTls12;
+          _connectionObject.AuthMode = AuthMode;
+          _connectionObject.UseProxy = UseProxy;
+      
+          // Proxy details are only read when a proxy is used, so an unset proxy type or port is never
+          // parsed when the proxy is off.
+          if ( UseProxy )
+          {
+            _connectionObject.ProxyHost = ProxyHost;
+            _connectionObject.ProxyPort = ProxyPort;
+            _connectionObject.ProxyUser = ProxyUsername;
+            _connectionObject.ProxyPassword = ProxyPassword;
+            _connectionObject.ProxyType = ProxyType;
+          }
+
           _connectionObject.Connect();
           SendMessage( "FTPS Connection established successfully", MessageType.Success );
           return true;
@@ -254,8 +254,7 @@ namespace RentaRel.FTPS.Actions
     }
 
     /// <summary>
-    /// Any value that parses as a byte is accepted, so 0 to 255 passes here even though the message
-    /// names 0 to 9.
+    /// Only 0 to 9 is accepted; any other value throws.
     /// </summary>
     private byte CompressionLevel
     {
@@ -263,7 +262,7 @@ namespace RentaRel.FTPS.Actions
       {
         byte result;
 
-        if ( byte.TryParse( GetProperty( PropertyCompressionLevel ).ToString(), out result ) )
+        if ( byte.TryParse( GetProperty( PropertyCompressionLevel ).ToString(), out result ) && result <= 9 )
           return result;
 
         throw new FtpsOperationException( "Invalid compression level. Must be between 0 and 9 (inclusive)" );
@@ -543,7 +542,7 @@ namespace RentaRel.FTPS.Actions
     }
 
     /// <summary>
-    /// The global branch reads the same "GlobalToken" key that Password uses.
+    /// The global branch reads the global proxy token, as the other proxy settings read theirs.
     /// </summary>
     private string ProxyPassword
     {
@@ -554,7 +553,7 @@ namespace RentaRel.FTPS.Actions
         if ( !UseGlobalProxy )
           pass = GetString( PropertyProxyToken );
         else
-          pass = FtpsOptionsHelper.GetStringProperty( Context, "GlobalToken" );
+          pass = FtpsOptionsHelper.GetStringProperty( Context, "GlobalProxyToken" );
 
         pass = Context.DecryptString( pass );
 

@@ -50,7 +50,7 @@ namespace RentaRel.FTPS.Actions
         protected bool _operationAborted;
         protected string _originalRemoteDir;
         protected string _remoteBaseDir;
-        protected Dictionary<ExcludeType, string> _excludeList = new Dictionary<ExcludeType, string>();
+        protected List<KeyValuePair<ExcludeType, string>> _excludeList = new List<KeyValuePair<ExcludeType, string>>();
         private TimeSpan _lastNOOPSent;
         protected long _totalTransferSize;
         protected long _totalTransferCompleted;

@@ -190,11 +190,12 @@ namespace RentaRel.FTPS.Actions
             // Measured before the early return, so the file-completion bookkeeping below runs on
             // every event, even throttled ones.
             TimeSpan timeSinceLastEvent = DateTime.Now - _lastProgressEvent;
-            // A zero Current marks the start of a new file, which resets the per-file percentage
-            // baseline and the completion latch.
+            // A zero Current marks the start of a new file, which resets the completion latch and,
+            // when progress is per file, the percentage baseline.
             if (e.Current == 0)
             {
-                _lastProgressMessageSentAtProgress = 0;
+                if (ProgressLoggingMode == FileTransferProgressMode.OnFilePercentage)
+                    _lastProgressMessageSentAtProgress = 0;
                 _singleFileCompleted = false;
             }
 
@@ -224,7 +225,8 @@ namespace RentaRel.FTPS.Actions
             else
             {
                 total = _totalTransferSize;
-                current = _totalTransferCompleted + e.Current;
+                // A finished file is already in the completed total.
+                current = _singleFileCompleted ? _totalTransferCompleted : _totalTransferCompleted + e.Current;
             }
 
             // Stops the division by zero in the percentage calculation, for example when there are
@@ -281,10 +283,10 @@ namespace RentaRel.FTPS.Actions
 
         protected bool ExcludeItem(string itemName)
         {
-            // Despite the name, a match against the include filter makes the item excluded.
-            if (UseIncludeFilter && FTPSCommon.MatchesFileMask(itemName, IncludeFilter)) return true;
+            // With the include filter on, only items that match it are kept.
+            if (UseIncludeFilter && !FTPSCommon.MatchesFileMask(itemName, IncludeFilter)) return true;
 
-            // The list is keyed by type, so it holds at most one filter of each kind.
+            // The list may hold several filters of one kind; any match excludes the item.
             foreach (KeyValuePair<ExcludeType, string> filter in _excludeList)
             {
                 if (string.IsNullOrEmpty(filter.Value)) continue;
@@ -330,9 +332,9 @@ namespace RentaRel.FTPS.Actions
         /// Entries use the form "Type=Value". Type is matched without regard to case against FILE
         /// NAME, FILE MASK or REGEX. Unknown types and empty values are skipped.
         /// </summary>
-        protected Dictionary<ExcludeType, string> GenerateExcludeList()
+        protected List<KeyValuePair<ExcludeType, string>> GenerateExcludeList()
         {
-            var excludeList = new Dictionary<ExcludeType, string>();
+            var excludeList = new List<KeyValuePair<ExcludeType, string>>();
             IStringsObject excludeItems = Properties.get_PropertyAsStrings(PropertyExcludeItems);
             if (excludeItems == null)
                 return excludeList;
@@ -353,14 +355,13 @@ namespace RentaRel.FTPS.Actions
                     switch (exFilter.ToUpper())
                     {
                         case "FILE NAME":
-                            // Dictionary.Add throws if a second entry of the same type appears.
-                            excludeList.Add(ExcludeType.FileName, exItem);
+                            excludeList.Add(new KeyValuePair<ExcludeType, string>(ExcludeType.FileName, exItem));
                             break;
                         case "FILE MASK":
-                            excludeList.Add(ExcludeType.FileMask, exItem);
+                            excludeList.Add(new KeyValuePair<ExcludeType, string>(ExcludeType.FileMask, exItem));
                             break;
                         case "REGEX":
-                            excludeList.Add(ExcludeType.RegEx, exItem);
+                            excludeList.Add(new KeyValuePair<ExcludeType, string>(ExcludeType.RegEx, exItem));
                             break;
                     }
                 }

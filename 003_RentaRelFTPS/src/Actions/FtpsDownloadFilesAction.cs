@@ -175,11 +175,10 @@ namespace RentaRel.FTPS.Actions
 
 					// FileMode.Create truncates any existing file, and it does so before the
 					// download starts, so a failed transfer still leaves an empty or partial local
-					// file.
-					using (FileStream fstream = new FileStream(localFile, FileMode.Create, FileAccess.Write))
+					// file. A local file that cannot be opened fails like a failed transfer.
+					try
 					{
-
-						try
+						using (FileStream fstream = new FileStream(localFile, FileMode.Create, FileAccess.Write))
 						{
 							SendMessage("Downloading '{0}'...", item.Name);
 							connectionObject.DownloadFile(remoteFile, fstream);
@@ -188,35 +187,35 @@ namespace RentaRel.FTPS.Actions
 							// matches _totalDownloadSize.
 							_totalBytesDownloaded += item.Size;
 						}
-						catch (EElFTPSUnacceptedReplyError)
+					}
+					catch (EElFTPSUnacceptedReplyError)
+					{
+						if (IgnoreFailures)
 						{
-							if (IgnoreFailures)
-							{
-								SendMessage(String.Format("Failed to download file '{0}'. {1}", item.Name, 
-									connectionObject.GetLastReply()), MessageType.Warning);
-								_totalDownloadSize -= item.Size;
-							}
-							else
-							{
-								SendMessage(String.Format("Failed to download file '{0}'. {1}", item.Name, 
-									connectionObject.GetLastReply()), MessageType.Error);
-								return false;
-							}
+							SendMessage(String.Format("Failed to download file '{0}'. {1}", item.Name, 
+								connectionObject.GetLastReply()), MessageType.Warning);
+							_totalDownloadSize -= item.Size;
 						}
-						catch (Exception ex)
+						else
 						{
-							if (IgnoreFailures)
-							{
-								SendMessage(String.Format("Failed to download file '{0}'. {1}", item.Name, 
-									ex.Message), MessageType.Warning);
-								_totalDownloadSize -= item.Size;
-							}
-							else
-							{
-								SendMessage(String.Format("Failed to download file '{0}'. {1}", item.Name, 
-									ex.Message), MessageType.Error);
-								return false;
-							}
+							SendMessage(String.Format("Failed to download file '{0}'. {1}", item.Name, 
+								connectionObject.GetLastReply()), MessageType.Error);
+							return false;
+						}
+					}
+					catch (Exception ex)
+					{
+						if (IgnoreFailures)
+						{
+							SendMessage(String.Format("Failed to download file '{0}'. {1}", item.Name, 
+								ex.Message), MessageType.Warning);
+							_totalDownloadSize -= item.Size;
+						}
+						else
+						{
+							SendMessage(String.Format("Failed to download file '{0}'. {1}", item.Name, 
+								ex.Message), MessageType.Error);
+							return false;
 						}
 					}
 				}
@@ -260,6 +259,10 @@ namespace RentaRel.FTPS.Actions
 
 			TimeSpan totalDownloadTime = DateTime.Now - _downloadStart;
 			double transferSpeed = (double)bytesTransferred / totalDownloadTime.TotalSeconds;
+
+			// Empty files, or sizes removed for skipped files, leave nothing to take a percentage of.
+			if (_totalDownloadSize == 0)
+				return;
 
 			// Rounds half away from zero, so 34.5 becomes 35.
 			int totalProgressPercentage =

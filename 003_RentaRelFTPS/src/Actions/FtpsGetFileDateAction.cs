@@ -83,7 +83,8 @@ namespace RentaRel.FTPS.Actions
 
 			if (String.IsNullOrEmpty(OutputVariable) == false)
 			{
-				SetVariableValue(fileDate);
+				if (!SetVariableValue(fileDate))
+					return false;
 			}
 			else
 			{
@@ -127,7 +128,7 @@ namespace RentaRel.FTPS.Actions
 
 		}
 
-		private void SetVariableValue(DateTime fileDate)
+		private bool SetVariableValue(DateTime fileDate)
 		{
 			try
 			{
@@ -169,11 +170,12 @@ namespace RentaRel.FTPS.Actions
 				}
 
 				SendMessage("File date saved to variable '{0}'", OutputVariable);
-
+				return true;
 			}
 			catch (Exception ex)
 			{
 				SendMessage(String.Format("Failed to set output variable. {0}", ex.Message), MessageType.Error);
+				return false;
 			}
 		}
 

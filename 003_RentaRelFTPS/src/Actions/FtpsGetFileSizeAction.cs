@@ -92,6 +92,7 @@ namespace RentaRel.FTPS.Actions
 				catch (Exception ex)
 				{
 					SendMessage(String.Format("Unable to save file size to variable. {0}", ex.Message), MessageType.Error);
+					return false;
 				}
 			}
 

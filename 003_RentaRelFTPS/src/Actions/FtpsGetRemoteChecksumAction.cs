@@ -78,7 +78,8 @@ namespace RentaRel.FTPS.Actions
 				}
 				catch (System.Exception ex)
 				{
-					SendMessage("Unable to set variable. " + ex.Message, MessageType.Debug);
+					SendMessage("Unable to set variable. " + ex.Message, MessageType.Error);
+					return false;
 				}
 
 				SendMessage("Checksum calculated successfully", MessageType.Success);

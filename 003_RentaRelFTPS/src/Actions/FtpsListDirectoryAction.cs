@@ -100,8 +100,8 @@ namespace RentaRel.FTPS.Actions
       {
         remotePath = FTPSCommon.FormatRemotePath( RemoteDir, true );
         // The prefix for path output is the current directory plus the relative remote directory,
-        // e.g. "/home/" + "data/" gives "/home/data/".
-        _currentPath = FTPSCommon.FormatRemotePath( connectionObject.GetCurrentDirectory(), true ) + remotePath;
+        // e.g. "/home/" + "data/" gives "/home/data/"; an absolute remote directory stands alone.
+        _currentPath = ( remotePath.StartsWith( "/" ) ? string.Empty : FTPSCommon.FormatRemotePath( connectionObject.GetCurrentDirectory(), true ) ) + remotePath;
       }
       else
         _currentPath = FTPSCommon.FormatRemotePath( connectionObject.GetCurrentDirectory(), true );
@@ -150,7 +150,7 @@ namespace RentaRel.FTPS.Actions
       // output to variable?
       if ( !string.IsNullOrEmpty( OutputVariable ) )
       {
-        // A failure to store the variable is reported but does not fail the action.
+        // A failure to store the variable is reported and fails the action.
         try
         {
           Context.SetVariable( OutputVariable, _dirListing );
@@ -159,6 +159,7 @@ namespace RentaRel.FTPS.Actions
         catch ( Exception except )
         {
           SendMessage( "Failed to save directory listing to variable '" + OutputVariable + "' " + except.Message, MessageType.Error );
+          return false;
         }
       }
 

@@ -386,8 +386,16 @@ namespace RentaRel.FTPS.Actions
           
         catch (SBSimpleFTPS.EElFTPSUnacceptedReplyError)
         {
+          if (IgnoreFailures)
+          {
+            SendMessage(string.Format("Failed to upload file '{0}'. {1}", item.FullPath, connectionObject.GetLastReply()), MessageType.Warning);
+            _totalUploadSize -= item.Size;
+          }
+          else
+          {
             SendMessage(string.Format("Failed to upload file '{0}'. {1}", item.FullPath, connectionObject.GetLastReply()), MessageType.Error);
             return false;
+          }
         }
         catch (Exception ex)
         {
