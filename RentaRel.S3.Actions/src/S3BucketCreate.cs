@@ -57,10 +57,10 @@ namespace RentaRel.S3.Actions
                                  };
             // NoACL means no canned ACL was chosen, so the request keeps its default rather than
             // sending one.
-            var aCl = S3CannedACL.FindValue(CannedAcl);
-            if (aCl != S3CannedACL.NoACL)
+            var acl = S3CannedACL.FindValue(CannedAcl);
+            if (acl != S3CannedACL.NoACL)
             {
-                putRequest.CannedACL = aCl;
+                putRequest.CannedACL = acl;
             }
 
             SendMessage(String.Format("Started creation of [{0}] in region [{1}].", putRequest.BucketName, regionEndpoint.DisplayName),

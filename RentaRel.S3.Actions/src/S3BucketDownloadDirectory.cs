@@ -173,7 +173,7 @@ namespace RentaRel.S3.Actions
                 // empty objects) leaves nothing to transfer, so it counts as 100.
                 double percentage = downloadDirectoryProgressArgs.TotalBytes == 0 ? 100 :
                                     (double)downloadDirectoryProgressArgs.TransferredBytes/
-                                    (double)downloadDirectoryProgressArgs.TotalBytes*100;
+                                    downloadDirectoryProgressArgs.TotalBytes*100;
                 Context.SendProgressMessage(String.Format("Downloading [{0}]", downloadDirectoryProgressArgs.CurrentFile),
                                             (int) percentage);
             }
@@ -190,8 +190,8 @@ namespace RentaRel.S3.Actions
                 SendValidationError("Bucket name", "You must specify a bucket name.");
             }
 
-            var filePath = GetString(PropertyFolderPath);
-            if (String.IsNullOrEmpty(filePath))
+            var folderPath = GetString(PropertyFolderPath);
+            if (String.IsNullOrEmpty(folderPath))
             {
                 SendValidationError("Folder path", "You must specify a folder location where to download the file to.");
             }

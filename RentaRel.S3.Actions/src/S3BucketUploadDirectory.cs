@@ -352,7 +352,7 @@ namespace RentaRel.S3.Actions
             {
                 // Percentage of bytes sent across the whole folder; 512 of 2048 bytes gives 25. A
                 // TotalBytes of zero (only empty files) leaves nothing to send, so it counts as 100.
-                double progress = uploadDirectoryProgressArgs.TotalBytes == 0 ? 100 : ((double)uploadDirectoryProgressArgs.TransferredBytes / (double)uploadDirectoryProgressArgs.TotalBytes) * 100;
+                double progress = uploadDirectoryProgressArgs.TotalBytes == 0 ? 100 : ((double)uploadDirectoryProgressArgs.TransferredBytes / uploadDirectoryProgressArgs.TotalBytes) * 100;
                 // The cast truncates, so 99.9 is reported as 99; the final 100 is sent after the
                 // upload ends.
                 Context.SendProgressMessage(string.Format("Uploading [{0}]", uploadDirectoryProgressArgs.CurrentFile), (int)progress);           
