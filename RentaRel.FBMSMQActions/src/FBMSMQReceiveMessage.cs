@@ -58,7 +58,7 @@ namespace RentaRel.FBMSMQActions
 
                 msg.Formatter = formatter;
 
-                object Body = ( (MessageBodyType)BodyType == MessageBodyType.BinaryFile ) ? (object)ReadBinaryBody( msg ) : msg.Body;
+                object Body = ( (MessageBodyType)BodyType == MessageBodyType.BinaryFile ) ? ReadBinaryBody( msg ) : msg.Body;
 
                 Context.SendLogMessage( "Message:", StatusType.statusInformation );
                 Context.SendLogMessage( "Message Label: " + msg.Label, StatusType.statusInformation );

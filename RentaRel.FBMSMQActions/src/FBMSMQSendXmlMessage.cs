@@ -39,8 +39,8 @@ namespace RentaRel.FBMSMQActions
             try
             {
                 // Any failure from here on is logged and fails the step.
-                Assembly inp = Assembly.LoadFile( AssemblyPath );
-                Type type = inp.GetType( ClassName, true );
+                Assembly assembly = Assembly.LoadFile( AssemblyPath );
+                Type type = assembly.GetType( ClassName, true );
                 object obj = Activator.CreateInstance( type );
 
                 // SetValue with a string fails for members that are not strings.

@@ -93,7 +93,7 @@ namespace RentaRel.FBMSMQActions
 
                         if( CompareMessage( Context, Msg ) )
                         {
-                            object Body = ( (MessageBodyType)BodyType == MessageBodyType.BinaryFile ) ? (object)ReadBinaryBody( Msg ) : Msg.Body;
+                            object Body = ( (MessageBodyType)BodyType == MessageBodyType.BinaryFile ) ? ReadBinaryBody( Msg ) : Msg.Body;
 
                             Context.SendLogMessage( "Message Received", StatusType.statusInformation );
                             Context.SendLogMessage( "Message Label: " + Msg.Label, StatusType.statusInformation );
