@@ -45,7 +45,7 @@ namespace RentaRel.FTPS.Actions
 
         protected abstract bool TargetFileExists(string target, string name, FTPItem ftpItem);
 
-        protected abstract string GetTargetFileCRC(string target, string name, FTPItem fptItem);
+        protected abstract string GetTargetFileCRC(string target, string name, FTPItem ftpItem);
 
         protected abstract long GetTargetSize(string target, string name, FTPItem ftpItem);
 
@@ -202,8 +202,8 @@ namespace RentaRel.FTPS.Actions
                 var orphanList = new List<TreeNode<FTPItem>>();
                 while (targetListIndex < targetList.Count && nodeChildIndex < node.ChildrenCount())
                 {
-                    var childName = node.Children[nodeChildIndex].Data;
-                    var result = string.Compare(targetList[targetListIndex], childName.Name, StringComparison.InvariantCultureIgnoreCase);
+                    var childItem = node.Children[nodeChildIndex].Data;
+                    var result = string.Compare(targetList[targetListIndex], childItem.Name, StringComparison.InvariantCultureIgnoreCase);
                     
                     if (result == 0) // the folders match, so just do a next step
                     {

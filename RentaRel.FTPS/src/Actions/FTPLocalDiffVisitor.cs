@@ -65,7 +65,7 @@ namespace RentaRel.FTPS.Actions
             return _fileSystem.File.Exists(Combine(target, name));
         }
 
-        protected override string GetTargetFileCRC(string target, string name, FTPItem fptItem)
+        protected override string GetTargetFileCRC(string target, string name, FTPItem ftpItem)
         {
             return _ftpsConnection.GetLocalChecksum(Combine(target, name), 0);
         }

@@ -312,7 +312,7 @@ namespace RentaRel.FTPS.Actions
         /// The checksum is asked by bare name, so it depends on the connection already sitting in
         /// the file's folder.
         /// </summary>
-        protected override string GetTargetFileCRC(string target, string name, FTPItem fptItem)
+        protected override string GetTargetFileCRC(string target, string name, FTPItem ftpItem)
         {
             return _ftpsConnection.GetRemoteChecksum(name, 0);
         }

@@ -569,14 +569,14 @@ namespace RentaRel.FTPS.Actions
     {
       get
       {
-        string proType;
+        string proxyType;
 
         if ( !UseGlobalProxy )
-          proType = ExpandProperty( PropertyProxyType );
+          proxyType = ExpandProperty( PropertyProxyType );
         else
-          proType = FtpsOptionsHelper.GetStringPropertyExpanded( Context, "GlobalProxyType" );
+          proxyType = FtpsOptionsHelper.GetStringPropertyExpanded( Context, "GlobalProxyType" );
 
-        switch ( proType.ToUpper() )
+        switch ( proxyType.ToUpper() )
         {
           case "NONE":
             return FtpsProxyType.None;
@@ -597,7 +597,7 @@ namespace RentaRel.FTPS.Actions
             return FtpsProxyType.Transparent;
 
           default:
-            throw new FtpsOperationException( "Invalid proxy type '" + proType + "'" );
+            throw new FtpsOperationException( "Invalid proxy type '" + proxyType + "'" );
         }
       }
     }

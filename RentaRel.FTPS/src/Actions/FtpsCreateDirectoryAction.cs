@@ -29,8 +29,8 @@ namespace RentaRel.FTPS.Actions
             {
                 // Backslashes become forward slashes before the path goes to the server, so
                 // Windows-style input works.
-                var releaseFolderManagerPath = Directory.Replace('\\', '/');
-                connectionObject.CreateCompletePath(releaseFolderManagerPath);
+                var remotePath = Directory.Replace('\\', '/');
+                connectionObject.CreateCompletePath(remotePath);
                 SendMessage("Directory created successfully", MessageType.Debug);
                 return true;
             }

@@ -26,9 +26,9 @@ namespace RentaRel.FTPS.Actions
             {
                 // The second argument is false. Its meaning depends on
                 // FTPSCommon.FormatRemotePath.
-                var fixedUploadFile = FTPSCommon.FormatRemotePath(RemoteFile, false);
-                SendMessage("Deleting file '{0}'...", fixedUploadFile);
-                connectionObject.DeleteFile(fixedUploadFile);
+                var remotePath = FTPSCommon.FormatRemotePath(RemoteFile, false);
+                SendMessage("Deleting file '{0}'...", remotePath);
+                connectionObject.DeleteFile(remotePath);
                 SendMessage("File deleted successfully", MessageType.Ok);
             }
             catch (global::SBSimpleFTPS.EElFTPSUnacceptedReplyError)

@@ -93,8 +93,8 @@ namespace RentaRel.FTPS.Actions
             if (string.IsNullOrEmpty(GetString(PropertyDestDirectory)))
                 SendValidationError("Destination Directory", "No destination directory specified");
 
-            string ns = GetString(PropertyNewName);
-            if (SpecifyNewName && string.IsNullOrEmpty(ns))
+            string newName = GetString(PropertyNewName);
+            if (SpecifyNewName && string.IsNullOrEmpty(newName))
                 SendValidationError("New File Name", "No new file name specified");
         }
 

@@ -258,7 +258,7 @@ namespace RentaRel.FTPS.Actions
 			long bytesTransferred = _totalBytesDownloaded + e.Current;
 
 			TimeSpan totalDownloadTime = DateTime.Now - _downloadStart;
-			double transferSpeed = (double)bytesTransferred / totalDownloadTime.TotalSeconds;
+			double transferSpeed = bytesTransferred / totalDownloadTime.TotalSeconds;
 
 			// Empty files, or sizes removed for skipped files, leave nothing to take a percentage of.
 			if (_totalDownloadSize == 0)
@@ -267,7 +267,7 @@ namespace RentaRel.FTPS.Actions
 			// Rounds half away from zero, so 34.5 becomes 35.
 			int totalProgressPercentage =
 				Convert.ToInt32(Math.Round(
-					(double)bytesTransferred / (double)_totalDownloadSize * 100d, MidpointRounding.AwayFromZero));
+					(double)bytesTransferred / _totalDownloadSize * 100d, MidpointRounding.AwayFromZero));
 
 			SpeedItem speedInfo = new SpeedItem(transferSpeed);
 			SizeItem bytesDownloadedInfo = new SizeItem(bytesTransferred);

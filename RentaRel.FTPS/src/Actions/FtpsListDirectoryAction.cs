@@ -115,7 +115,7 @@ namespace RentaRel.FTPS.Actions
         SendMessage( "Listing directory " + remotePath, MessageType.Detailed );
 
         // get the listing
-        string[] dirListing = connectionObject.GetFileList( string.IsNullOrEmpty( remotePath ) ? "" : remotePath ).ToArray();
+        string[] dirListing = connectionObject.GetFileList( remotePath ).ToArray();
 
         // parse the list so we can track progress using prettied names if selected
         foreach ( string file in dirListing )

@@ -134,7 +134,7 @@ namespace RentaRel.FTPS.Actions
 			double result = 0;
 			if (current != 0)
 			{
-				result =(double) current / (double) total * 100;
+				result =(double) current / total * 100;
 			}
 			return (int)result;
 		}

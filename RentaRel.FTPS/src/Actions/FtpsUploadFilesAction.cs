@@ -424,15 +424,15 @@ namespace RentaRel.FTPS.Actions
       var remoteFolders = new List<string>();
 
       SendMessage("Building directory tree", MessageType.Info);
-        foreach (UploadItem filePath in uploadList)
+        foreach (UploadItem item in uploadList)
         {
-            if (!string.IsNullOrEmpty(filePath.RemoteFolder) && !remoteFolders.Contains(filePath.RemoteFolder)) 
+            if (!string.IsNullOrEmpty(item.RemoteFolder) && !remoteFolders.Contains(item.RemoteFolder)) 
 						{
               if (DetailedLogging)
               {
-                SendMessage("Addding directory : " + filePath.RemoteFolder, MessageType.Info);
+                SendMessage("Addding directory : " + item.RemoteFolder, MessageType.Info);
               }
-              remoteFolders.Add(filePath.RemoteFolder);
+              remoteFolders.Add(item.RemoteFolder);
             }
         }
 
@@ -464,14 +464,14 @@ namespace RentaRel.FTPS.Actions
             var currNode = node.Parent;
             try
             {
-              string Path = currNode.NodePath('/');
-              if (string.IsNullOrEmpty(Path))
-                Path = "/";
+              string parentPath = currNode.NodePath('/');
+              if (string.IsNullOrEmpty(parentPath))
+                parentPath = "/";
 
-              string currPath = Path.Equals("/") ? "/" + node.Data : Path + "/" + node.Data;
+              string currPath = parentPath.Equals("/") ? "/" + node.Data : parentPath + "/" + node.Data;
               // Each folder is created by name from inside its parent, which was created when the
               // parent node was visited.
-              connectionObject.ChangeDirectory(Path);
+              connectionObject.ChangeDirectory(parentPath);
 
               if (DetailedLogging)
               {
