@@ -20,7 +20,6 @@ using SBWinCertStorage;
 using SBX509;
 using SBSSLCommon;
 using SBTypes;
-using FileInfo = SBSimpleFTPS.TElFTPFileInfo;
 
 namespace RentaRel.FTPS
 {
@@ -65,7 +64,7 @@ namespace RentaRel.FTPS
         private const int FileTypeDirectory = 1;
         private const int FileTypeFile = 2;
         private const int FileTypeLink = 3;
-        private const int FileTypeUnknown = 4;
+        private const int FileTypeSpecial = 4;
 
         private IElSimpleFTPSClient _ftpsClient;
         private readonly IFileSystem _fileSystem;
@@ -812,16 +811,16 @@ namespace RentaRel.FTPS
         }
 
         //returns the directory listing for the specified path
-        public List<FileInfo> ListDirectory(string path, string mask)
+        public List<TElFTPFileInfo> ListDirectory(string path, string mask)
         {
             // The client fills an untyped ArrayList; entries that are not TElFTPFileInfo become
             // null items in the result rather than being skipped.
             var list = new ArrayList();
             FTPSClient.ListDirectory(path, list, mask, false, true, true);
 
-            var items = new List<FileInfo>();
+            var items = new List<TElFTPFileInfo>();
 
-            items.AddRange(list.Cast<object>().Select(item => item as FileInfo));
+            items.AddRange(list.Cast<object>().Select(item => item as TElFTPFileInfo));
 
             return items;
         }
@@ -1015,10 +1014,8 @@ namespace RentaRel.FTPS
                 }
             }
 
-            var goal = goalDirectory;
-            var cur = currentDir;
-            goal = goal.Trim('/');
-            cur = cur.Trim('/');
+            var goal = goalDirectory.Trim('/');
+            var cur = currentDir.Trim('/');
             var goalDirSplits = goal.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
             var currentDirSplits = cur.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).ToList();
@@ -1242,7 +1239,7 @@ namespace RentaRel.FTPS
                     var endDate = DateTime.Now;
 
                     var elapsed = endDate - startDate;
-                    List<FileInfo> files;
+                    List<TElFTPFileInfo> files;
                     try
                     {
                         // The mask narrows the listing to the uploaded file; the fallback below
@@ -1470,11 +1467,11 @@ namespace RentaRel.FTPS
 
                 switch (dirItem.FileType)
                 {
-                    // Links and unknown types are ignored entirely. Directories are only added
+                    // Links and special files are ignored entirely. Directories are only added
                     // when recursing, and the exclude check applies to files only.
                     case FileTypeLink:
                         continue;
-                    case FileTypeUnknown:
+                    case FileTypeSpecial:
                         continue;
                     case FileTypeFile:
                         if (isExcluded(dirItem.Name))
@@ -1492,9 +1489,8 @@ namespace RentaRel.FTPS
                             ChangeDirectory(dirItem.Name);
                             try
                             {
-                                var newBase = baseDir;
                                 var newDir = currentDir + "/" + dirItem.Name;
-                                if (!CreateRemoteTreeRecursively(newBase, newDir, item, isExcluded, checkContinue, 
+                                if (!CreateRemoteTreeRecursively(baseDir, newDir, item, isExcluded, checkContinue, 
                                     recurse: true, overwriteCRC: overwriteCRC))
                                 {
                                     return false;
@@ -1525,9 +1521,7 @@ namespace RentaRel.FTPS
             var overwriteCRC = mirrorOptions.Contains(FTPMirrorOption.OverwriteCRC);
             var recursive = mirrorOptions.Contains(FTPMirrorOption.Recursive);
 
-            var currentDir = remoteDir;
-                        
-            return CreateRemoteTreeRecursively(remoteDir, currentDir, mirrorDifferences,
+            return CreateRemoteTreeRecursively(remoteDir, remoteDir, mirrorDifferences,
                 excludeItem, checkContinue, recursive, overwriteCRC);
         }
 
